@@ -17,6 +17,8 @@ namespace BannerlordCoopServer
     {
         private const string ServerDir = "Win64_Shipping_Server";
         private const string StarterDll = "TaleWorlds.Starter.DotNetCore.dll";
+        // The runtime host's file name: dotnet.exe on Windows, dotnet elsewhere.
+        private static readonly string DotnetExe = OperatingSystem.IsWindows() ? "dotnet.exe" : "dotnet";
         private const string ModConfig = "mod-config.json";
         private const string WorkshopModuleId = "Coop";
         private const string NightlyModuleId = "CoopNightly";
@@ -124,7 +126,7 @@ namespace BannerlordCoopServer
             if (dotnet is null)
             {
                 Console.Error.WriteLine("[BannerlordCoopServer] FATAL: no .NET 8 runtime found.");
-                Console.Error.WriteLine("  Expected a bundled runtime at " + Path.Combine(root, "dotnet", "dotnet.exe") + ".");
+                Console.Error.WriteLine("  Expected a bundled runtime at " + Path.Combine(root, "dotnet", DotnetExe) + ".");
                 Console.Error.WriteLine("  The deployment looks incomplete — re-stage it, or install the .NET 8");
                 Console.Error.WriteLine("  x64 Runtime from https://dotnet.microsoft.com/download/dotnet/8.0");
                 exitCode = 5;
@@ -1447,14 +1449,14 @@ namespace BannerlordCoopServer
         private static string ResolveDotnet(string root)
         {
             // The bundled runtime wins over any system install.
-            var bundled = Path.Combine(root, "dotnet", "dotnet.exe");
+            var bundled = Path.Combine(root, "dotnet", DotnetExe);
             if (File.Exists(bundled))
                 return bundled;
 
             var dotnetRoot = Environment.GetEnvironmentVariable("DOTNET_ROOT");
             if (!string.IsNullOrEmpty(dotnetRoot))
             {
-                var p = Path.Combine(dotnetRoot, "dotnet.exe");
+                var p = Path.Combine(dotnetRoot, DotnetExe);
                 if (File.Exists(p))
                     return p;
             }
@@ -1469,7 +1471,7 @@ namespace BannerlordCoopServer
             {
                 if (string.IsNullOrEmpty(programFiles))
                     continue;
-                var p = Path.Combine(programFiles, "dotnet", "dotnet.exe");
+                var p = Path.Combine(programFiles, "dotnet", DotnetExe);
                 if (File.Exists(p))
                     return p;
             }
@@ -1481,7 +1483,7 @@ namespace BannerlordCoopServer
                     continue;
                 // A bare "dotnet" leaves the lookup to the OS at start, and it makes UsingBundled
                 // false.
-                if (File.Exists(Path.Combine(dir.Trim(), "dotnet.exe")))
+                if (File.Exists(Path.Combine(dir.Trim(), DotnetExe)))
                     return "dotnet";
             }
 

@@ -113,7 +113,7 @@ namespace BannerlordCoopServer.Tui
 
             // Third row from the bottom; the prompt and command take the second, and the status
             // bar the last.
-            _hint = new Terminal.Gui.Label(string.Empty, wantMouse: true)
+            _hint = new Terminal.Gui.Label(string.Empty)
             {
                 X = 2, Y = Pos.AnchorEnd(3), Width = Dim.Fill(), Height = 1,
                 ColorScheme = new ColorScheme
@@ -122,7 +122,7 @@ namespace BannerlordCoopServer.Tui
                 },
             };
 
-            var prompt = new Terminal.Gui.Label("> ", wantMouse: true)
+            var prompt = new Terminal.Gui.Label("> ")
             {
                 X = 0, Y = Pos.AnchorEnd(2), Width = 2, Height = 1,
                 ColorScheme = new ColorScheme
