@@ -26,7 +26,10 @@ namespace TaleWorlds.Starter.DotNetCore
                 try
                 {
                     foreach (var subModule in Load(modulesRoot, id))
+                    {
+                        TaleWorlds.MountAndBlade.Module.CurrentModule.AddSubModule(subModule);
                         subModules.Add((id, subModule));
+                    }
                 }
                 catch (Exception e)
                 {
