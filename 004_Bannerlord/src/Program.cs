@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 
 using Watchdog;
 using WatchdogLib;
+using Debugger = WatchdogLib.Debugger;
 
 namespace Bannerlord
 {
@@ -13,7 +14,7 @@ namespace Bannerlord
 	{
 		static void Main(string[] options)
 		{
-			CrashDumper.Start(options, "BAN", breakpoint_callback, report_info_callback, dump_callback);
+			CrashDumper.Start(options, "BAN", breakpoint_callback, report_info_callback, dump_callback, null);
 		}
 
 		private static object? breakpoint_callback(

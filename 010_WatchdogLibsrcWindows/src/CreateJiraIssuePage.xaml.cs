@@ -137,7 +137,7 @@ namespace WatchdogLib.src.Windows
 
                 try
                 {
-                    Utils.copy_directory(report_directory, report_upload_directory, true);
+                    Utils.Utils.copy_directory(report_directory, report_upload_directory, true);
                 }
                 catch (Exception ex)
                 {

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using WatchdogLib.src.Windows.Pages;
+using static WatchdogLib.Debugger;
 
 namespace WatchdogLib.src.Windows
 {

@@ -1,4 +1,4 @@
-using Debugger;
+using static WatchdogLib.Debugger;
 using FontAwesome6.Svg;
 using System;
 using System.Collections.Generic;

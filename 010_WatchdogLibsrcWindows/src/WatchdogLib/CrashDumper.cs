@@ -341,7 +341,7 @@ namespace WatchdogLib
             System.Text.StringBuilder help_msg_sb = new System.Text.StringBuilder();
 
             help_msg_sb.Append( $"{System.AppDomain.CurrentDomain.FriendlyName} [-p|--pid Int32] ");
-            help_msg_sb.Append("[-dd|--dump-dir string] [-dl|--log-dir string] [-n|--max-dump-count Int32] ");
+            help_msg_sb.Append("[-dd|--dir-dump string] [-dl|--dir-log string] [-n|--max-dump-count Int32] ");
             help_msg_sb.Append("[-mf|--memory-full] [-cs|--dir-cdb-sos string] ");
             help_msg_sb.Append("[-qb|--report-question-body string] ");
             help_msg_sb.Append("[-bd|--dump-on-breakpoint] ");

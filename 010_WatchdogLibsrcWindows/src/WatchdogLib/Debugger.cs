@@ -959,6 +959,7 @@ namespace WatchdogLib
                         CrashDumper.Config.full_dump = false;
                     else
                         CrashDumper.Config.full_dump = true;
+                    m_dumper.full_dump = CrashDumper.Config.full_dump;
                     break;
                 case "ar":
                     if (val[0] == '0')
