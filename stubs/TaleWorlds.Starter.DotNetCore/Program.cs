@@ -17,7 +17,13 @@ namespace TaleWorlds.Starter.DotNetCore
             if (list == null)
                 return Fail("no _MODULES_ list on the command line");
 
+            // This starter runs the engine as a dedicated server.
+            GameNetwork.IsDedicatedServer = true;
             var modulesRoot = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "Modules"));
+            // An assembly that a module refers to by name is looked for in each listed module's bin.
+            AppDomain.CurrentDomain.AssemblyResolve += (_, e) => list.Split('*')
+                .Select(id => Path.Combine(modulesRoot, id, "bin", "Win64_Shipping_Server", new AssemblyName(e.Name).Name + ".dll"))
+                .Where(File.Exists).Select(Assembly.LoadFrom).FirstOrDefault();
             var subModules = new List<(string Module, MBSubModuleBase SubModule)>();
             foreach (var id in list.Split('*', StringSplitOptions.RemoveEmptyEntries))
             {
@@ -42,7 +48,7 @@ namespace TaleWorlds.Starter.DotNetCore
                 return FailureExitCode;
 
             var clock = Stopwatch.StartNew();
-            while (true)
+            while (!TaleWorlds.Engine.Utilities.QuitRequested)
             {
                 Thread.Sleep(15);
                 var dt = (float)clock.Elapsed.TotalSeconds;
@@ -50,6 +56,7 @@ namespace TaleWorlds.Starter.DotNetCore
                 if (!Run(subModules, "OnApplicationTick", s => s.OnApplicationTick(dt)))
                     return FailureExitCode;
             }
+            return 0;
         }
 
         // Each SubModule of the module's SubModule.xml, created from its DLL in the module's bin.

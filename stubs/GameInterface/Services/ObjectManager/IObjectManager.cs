@@ -1,0 +1,8 @@
+// Stand-in for the coop framework's object manager: game objects by their network id.
+namespace GameInterface.Services.ObjectManager
+{
+    public interface IObjectManager
+    {
+        bool TryGetObject<T>(string id, out T obj);
+    }
+}

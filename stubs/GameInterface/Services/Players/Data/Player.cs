@@ -1,0 +1,13 @@
+// Stand-in for the coop framework's player: the hero that the player controls, by id.
+namespace GameInterface.Services.Players.Data
+{
+    public sealed class Player
+    {
+        public Player(string heroId)
+        {
+            HeroId = heroId;
+        }
+
+        public string HeroId { get; }
+    }
+}

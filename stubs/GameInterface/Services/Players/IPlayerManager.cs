@@ -1,0 +1,11 @@
+// Stand-in for the coop framework's player manager: the player behind each connection.
+using GameInterface.Services.Players.Data;
+using LiteNetLib;
+
+namespace GameInterface.Services.Players
+{
+    public interface IPlayerManager
+    {
+        bool TryGetPlayer(NetPeer peer, out Player player);
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the engine's army: the party that leads it; parties join it through their Army.
+using TaleWorlds.CampaignSystem.Party;
+
+namespace TaleWorlds.CampaignSystem
+{
+    public sealed class Army
+    {
+        public Army(MobileParty leaderParty)
+        {
+            LeaderParty = leaderParty;
+            leaderParty.Army = this;
+        }
+
+        public MobileParty LeaderParty { get; }
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the engine's clan: its leader, its kingdom and the wars of the faction it is in.
+using TaleWorlds.Localization;
+using TaleWorlds.ObjectSystem;
+
+namespace TaleWorlds.CampaignSystem
+{
+    public sealed class Clan : MBObjectBase, IFaction
+    {
+        public Clan(string stringId) : base(stringId)
+        {
+        }
+
+        public TextObject Name { get; set; }
+
+        public Hero Leader { get; set; }
+
+        public Kingdom Kingdom { get; set; }
+
+        public IFaction MapFaction => (IFaction)Kingdom ?? this;
+
+        public bool IsAtWarWith(IFaction other) => FactionManager.IsAtWar(MapFaction, other.MapFaction);
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for the engine's kingdom: its ruling clan, whose leader leads it, its wars and the
+// decisions put to its clans.
+using TaleWorlds.CampaignSystem.Election;
+using TaleWorlds.Localization;
+using TaleWorlds.ObjectSystem;
+
+namespace TaleWorlds.CampaignSystem
+{
+    public sealed class Kingdom : MBObjectBase, IFaction
+    {
+        private readonly List<KingdomDecision> _unresolvedDecisions = new List<KingdomDecision>();
+
+        public Kingdom(string stringId) : base(stringId)
+        {
+        }
+
+        public TextObject Name { get; set; }
+
+        public Clan RulingClan { get; set; }
+
+        public Hero Leader => RulingClan?.Leader;
+
+        public IFaction MapFaction => this;
+
+        public IReadOnlyList<KingdomDecision> UnresolvedDecisions => _unresolvedDecisions;
+
+        public bool IsAtWarWith(IFaction other) => FactionManager.IsAtWar(this, other.MapFaction);
+
+        // A decision is put to the kingdom's clans; only a clan of the kingdom can propose one.
+        public void AddDecision(KingdomDecision kingdomDecision)
+        {
+            if (kingdomDecision.ProposerClan.Kingdom == this)
+                _unresolvedDecisions.Add(kingdomDecision);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the engine's culture base.
+using TaleWorlds.ObjectSystem;
+
+namespace TaleWorlds.Core
+{
+    public class BasicCultureObject : MBObjectBase
+    {
+        public BasicCultureObject(string stringId) : base(stringId)
+        {
+        }
+    }
+}

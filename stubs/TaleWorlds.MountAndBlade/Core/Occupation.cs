@@ -1,0 +1,15 @@
+// Stand-in for the engine's occupations of characters.
+namespace TaleWorlds.Core
+{
+    public enum Occupation
+    {
+        NotAssigned,
+        Lord,
+        Wanderer,
+        Soldier,
+        Mercenary,
+        Villager,
+        Bandit,
+        Outlaw,
+    }
+}

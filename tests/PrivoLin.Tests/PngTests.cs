@@ -1,0 +1,59 @@
+using Hjg.Pngcs;
+using Xunit;
+
+namespace PrivoLin.Tests;
+
+public sealed class PngTests
+{
+    private static readonly byte[] Picture = Enumerable.Range(0, 5 * 4 * 4).Select(i => (byte)(i * i * 37 + i * 11)).ToArray();
+
+    [Fact]
+    public void SwapRedBlueUnfiltersEveryFilterTypeAndEncodeWritesThePicture()
+    {
+        var path = Path.GetTempFileName();
+        var swapped = Picture.Select((b, i) => (i % 4) switch { 0 => Picture[i + 2], 2 => Picture[i - 2], _ => b }).ToArray();
+        foreach (var filter in new[] { FilterType.FILTER_NONE, FilterType.FILTER_SUB, FilterType.FILTER_UP, FilterType.FILTER_AVERAGE, FilterType.FILTER_PAETH })
+        {
+            Write(path, Picture, alpha: true, filter);
+            Assert.True(PngFix.SwapRedBlue(path));
+            Assert.Equal(swapped, Pixels(path));
+        }
+        File.WriteAllBytes(path, Png.Encode(Picture, 5, 4, false));
+        Assert.Equal(Picture, Pixels(path));
+        File.Delete(path);
+    }
+
+    [Fact]
+    public void SwapRedBlueLeavesWhatIsNotAnRgbaPngAlone()
+    {
+        var path = Path.GetTempFileName();
+        Write(path, Picture.Take(5 * 4 * 3).ToArray(), alpha: false, FilterType.FILTER_NONE);
+        foreach (var file in new[] { File.ReadAllBytes(path), "not a picture, but long enough to be read"u8.ToArray() })
+        {
+            File.WriteAllBytes(path, file);
+            Assert.False(PngFix.SwapRedBlue(path));
+            Assert.Equal(file, File.ReadAllBytes(path));
+        }
+        File.Delete(path);
+    }
+
+    private static void Write(string path, byte[] pixels, bool alpha, FilterType filter)
+    {
+        var info = new ImageInfo(5, 4, 8, alpha);
+        using var stream = File.Create(path);
+        var writer = new PngWriter(stream, info);
+        writer.SetFilterType(filter);
+        for (var y = 0; y < 4; y++)
+            writer.WriteRowByte(pixels.Skip(y * info.BytesPerRow).Take(info.BytesPerRow).ToArray(), y);
+        writer.End();
+    }
+
+    internal static byte[] Pixels(string path)
+    {
+        using var stream = File.OpenRead(path);
+        var reader = new PngReader(stream);
+        var pixels = Enumerable.Range(0, reader.ImgInfo.Rows).SelectMany(y => reader.ReadRowByte(y).ScanlineB).ToArray();
+        reader.End();
+        return pixels;
+    }
+}
