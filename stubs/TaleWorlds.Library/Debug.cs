@@ -8,8 +8,16 @@ namespace TaleWorlds.Library
             White,
         }
 
+        // The game's debug manager, when it sets one, takes the printed lines instead.
+        public static IDebugManager DebugManager { get; set; }
+
         public static void Print(string message, int logLevel = 0, DebugColor color = DebugColor.White, ulong debugFilter = 17592186044416UL)
         {
+            if (DebugManager != null)
+            {
+                DebugManager.Print(message, logLevel, color, debugFilter);
+                return;
+            }
             System.Diagnostics.Trace.WriteLine(message);
         }
     }

@@ -7,5 +7,14 @@ namespace TaleWorlds.Library
         {
             Console.WriteLine(message.Information);
         }
+
+        // An inquiry waits for the player's answer; on a server no player is there to give one.
+        public static void ShowInquiry(InquiryData data)
+        {
+            Console.WriteLine(data.TitleText);
+            PendingInquiries.Add(data);
+        }
+
+        public static List<InquiryData> PendingInquiries { get; } = new List<InquiryData>();
     }
 }

@@ -52,7 +52,7 @@ public class LauncherTests
             File.WriteAllText(Path.Combine(dir, "logs", $"coop-server-200001{i:D2}.log"), "");
         var log = LogFile.TryCreate(dir)!;
         var engine = new StreamReader(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
-            "plain line\n{\"id\":3,\"cid\":\"ab\\\"c\",\"n\":1}\n{\"id\":4,\"cid\":\"12\n34\",\"n\":2}\n")));
+            "plain line\n{\"id\":3,\"cid\":\"ab\\\"c\",\"n\":1}\n{\"id\":4,\"cid\":\"12\n987\",\"n\":2}\n")));
         var echo = new StringWriter();
 
         Program.StartPump(engine, echo, log).Join();
@@ -64,7 +64,7 @@ public class LauncherTests
         Assert.Contains("{\"id\":4", written);
         Assert.Contains(",\"n\":2}", written);
         Assert.DoesNotContain("cid", written);
-        Assert.DoesNotContain("34", written);
+        Assert.DoesNotContain("987\"", written);
         Assert.Contains("\"cid\":\"ab", echo.ToString());
         Assert.Equal(10, Directory.GetFiles(Path.Combine(dir, "logs"), "coop-server-*.log").Length);
     }

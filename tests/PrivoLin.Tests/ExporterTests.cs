@@ -1,4 +1,3 @@
-using Hjg.Pngcs;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
 using TaleWorlds.Engine;

@@ -5,7 +5,10 @@ namespace PrivoLin.Tests;
 
 public sealed class PngTests
 {
-    private static readonly byte[] Picture = Enumerable.Range(0, 5 * 4 * 4).Select(i => (byte)(i * i * 37 + i * 11)).ToArray();
+    private const int Size = 16;
+    private static readonly byte[] Picture = new byte[Size * Size * 4];
+
+    static PngTests() => new Random(1).NextBytes(Picture);
 
     [Fact]
     public void SwapRedBlueUnfiltersEveryFilterTypeAndEncodeWritesThePicture()
@@ -18,7 +21,7 @@ public sealed class PngTests
             Assert.True(PngFix.SwapRedBlue(path));
             Assert.Equal(swapped, Pixels(path));
         }
-        File.WriteAllBytes(path, Png.Encode(Picture, 5, 4, false));
+        File.WriteAllBytes(path, Png.Encode(Picture, Size, Size, false));
         Assert.Equal(Picture, Pixels(path));
         File.Delete(path);
     }
@@ -27,7 +30,7 @@ public sealed class PngTests
     public void SwapRedBlueLeavesWhatIsNotAnRgbaPngAlone()
     {
         var path = Path.GetTempFileName();
-        Write(path, Picture.Take(5 * 4 * 3).ToArray(), alpha: false, FilterType.FILTER_NONE);
+        Write(path, Picture.Take(Size * Size * 3).ToArray(), alpha: false, FilterType.FILTER_NONE);
         foreach (var file in new[] { File.ReadAllBytes(path), "not a picture, but long enough to be read"u8.ToArray() })
         {
             File.WriteAllBytes(path, file);
@@ -39,11 +42,11 @@ public sealed class PngTests
 
     private static void Write(string path, byte[] pixels, bool alpha, FilterType filter)
     {
-        var info = new ImageInfo(5, 4, 8, alpha);
+        var info = new ImageInfo(Size, Size, 8, alpha);
         using var stream = File.Create(path);
         var writer = new PngWriter(stream, info);
         writer.SetFilterType(filter);
-        for (var y = 0; y < 4; y++)
+        for (var y = 0; y < Size; y++)
             writer.WriteRowByte(pixels.Skip(y * info.BytesPerRow).Take(info.BytesPerRow).ToArray(), y);
         writer.End();
     }

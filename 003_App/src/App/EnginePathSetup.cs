@@ -18,7 +18,7 @@ internal static class EnginePathSetup
 
     private static string? ResolveFromEngine()
     {
-        IPlatformFileHelper platformFileHelper = Common.PlatformFileHelper;
+        IPlatformFileHelper platformFileHelper = TaleWorlds.Library.Common.PlatformFileHelper;
         // Only the PC file helper is consulted; other helpers yield null.
         if (platformFileHelper is not PlatformFileHelperPC)
         {

@@ -18,7 +18,7 @@ internal sealed class UptimeReporter
     /// </summary>
     private int _watchdogDumped;
 
-    internal static UptimeReporter Instance => _instance;
+    internal static UptimeReporter Instance() => _instance;
 
     internal void RecordAttempt()
     {

@@ -153,7 +153,7 @@ namespace DedicatedServer
             var moduleRoot = Path.GetDirectoryName(typeof(ModInformation).Assembly.Location);
             App.Checks.Bootstrap.RunWithProvider(() => new NavalFeatureFlag().GetUnsupportedReason(moduleRoot));
             // Read only after both check runs have completed.
-            ModInformation.IsNavalEnabled = ResolverState.IsNavalEnabled();
+            ModInformation.IsNavalEnabled = ResolverState.WarSailsOn;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -375,7 +375,7 @@ namespace DedicatedServer
             CoopDriver.HostSaveGameAsServer(saveName, password, port);
 
             // The callback publishes an error status before exiting with the given code.
-            ExitWatcher.Start(GameManagerBase.Current != null, saveName, Console.WriteLine, code =>
+            SaveLoadFailure.ExitIfNotStarted(GameManagerBase.Current != null, saveName, Console.WriteLine, code =>
             {
                 ServerConsole.WriteStatusJson(StringTable.Text364(), saveName, StringTable.GetString837());
                 ExitScheduler.Shutdown(code);
@@ -399,7 +399,7 @@ namespace DedicatedServer
 
         private static string BlankSaveFile()
         {
-            return BannerlordUserData.BlankSaveFor(ResolverState.IsNavalEnabled());
+            return BannerlordUserData.BlankSaveFor(ResolverState.WarSailsOn);
         }
 
         private static void ExposeCharacterBackup()
@@ -504,7 +504,7 @@ namespace DedicatedServer
             CoopDriver.SignalCampaignReady();
             // Exit code 3 if nothing listens on the port chosen in InitializeCoopServer; the
             // return keeps campaign time from starting.
-            if (!PlayerRoster.IsServerListening() || PlayerRoster.ListeningPort() != dsPort)
+            if (!PlayerRoster.IsServerListening || PlayerRoster.ListeningPort != dsPort)
             {
                 Console.Error.WriteLine($"{StringTable.CachedString412()}{dsPort}{StringTable.CachedString413()}");
 

@@ -26,7 +26,7 @@ public static class NavalMapSceneInstaller {
 	private const string WrapperTypeName = "NavalDLC.INavalMapSceneWrapper";
 
 	public static void Install(Game game) {
-		if (!ResolverState.IsNavalMapActive()) {
+		if (!ResolverState.WarSailsOn) {
 			return;
 		}
 		if (game.GameType is not Campaign campaign) {

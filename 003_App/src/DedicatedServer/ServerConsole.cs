@@ -69,6 +69,14 @@ namespace DedicatedServer
             }
         }
 
+        /// <summary>Queues a line for the next pump, as if the operator had typed it.</summary>
+        internal static void Enqueue(string raw)
+        {
+            string trimmed = raw.Trim();
+            if (trimmed.Length > 0)
+                Lines.Enqueue(trimmed);
+        }
+
         /// <summary>
         /// Executes each line received since the last pump.
         /// </summary>

@@ -25,9 +25,45 @@ namespace TaleWorlds.CampaignSystem
 
         public MobileParty MainParty { get; set; }
 
-        internal List<MobileParty> MobileParties { get; } = new List<MobileParty>();
+        public GameModels Models { get; } = new GameModels();
 
-        internal List<Settlement> Settlements { get; } = new List<Settlement>();
+        public CampaignObjectManager CampaignObjectManager { get; } = new CampaignObjectManager();
+
+        public List<MobileParty> MobileParties { get; } = new List<MobileParty>();
+
+        public List<Settlement> Settlements { get; } = new List<Settlement>();
+
+        public IReadOnlyList<Hero> AliveHeroes => Hero.AllAliveHeroes.ToList();
+
+        public TaleWorlds.CampaignSystem.Map.IMapScene MapSceneWrapper { get; set; }
+
+        public TaleWorlds.CampaignSystem.Map.IMapSceneCreator MapSceneCreator { get; set; }
+
+        public VisualCreator VisualCreator { get; set; }
+
+        public CampaignTimeControlMode TimeControlMode { get; set; }
+
+        public SaveHandler SaveHandler { get; } = new SaveHandler();
+
+        // The game versions that the campaign was played with, oldest first.
+        public TaleWorlds.Library.MBReadOnlyList<string> UsedGameVersions { get; } = new TaleWorlds.Library.MBReadOnlyList<string>(Array.Empty<string>());
+
+        internal List<object> CampaignBehaviors { get; } = new List<object>();
+
+        public T GetCampaignBehavior<T>() => CampaignBehaviors.OfType<T>().FirstOrDefault();
+
+        // A campaign played on with a new game version adds that version to its list.
+        public void DetermineSavedStatsForGameVersionChange()
+        {
+            var current = MBSaveLoad.CurrentVersion.ToString();
+            if (UsedGameVersions.Count == 0 || UsedGameVersions[UsedGameVersions.Count - 1] != current)
+                UsedGameVersions.Add(current);
+        }
+
+        // The stand-in parties have no late thinking to do.
+        public static void LateAITick()
+        {
+        }
 
         internal HashSet<(IFaction, IFaction)> Wars { get; } = new HashSet<(IFaction, IFaction)>();
 

@@ -12,7 +12,19 @@ namespace TaleWorlds.CampaignSystem
 
         public TextObject Name { get; set; }
 
+        public static IReadOnlyList<Clan> All => MBObjectManager.Instance?.GetObjectTypeList<Clan>() ?? new List<Clan>();
+
+        public bool IsMinorFaction { get; set; }
+
+        public bool IsRebelClan { get; set; }
+
+        public IReadOnlyList<CharacterObject> MinorFactionCharacterTemplates { get; set; }
+
         public Hero Leader { get; set; }
+
+        public static Clan PlayerClan => Hero.MainHero?.Clan;
+
+        public TaleWorlds.CampaignSystem.Party.PartyTemplateObject DefaultPartyTemplate { get; set; }
 
         public Kingdom Kingdom { get; set; }
 

@@ -62,6 +62,18 @@ namespace TaleWorlds.CampaignSystem
 
         public bool IsAlive => HeroState != CharacterStates.Dead;
 
+        public bool IsActive => HeroState == CharacterStates.Active;
+
+        // The hero of the main party.
+        public static Hero MainHero => MobileParty.MainParty?.LeaderHero;
+
+        public int Gold { get; private set; }
+
+        public void ChangeHeroGold(int changeAmount)
+        {
+            Gold += changeAmount;
+        }
+
         public bool IsPrisoner => HeroState == CharacterStates.Prisoner;
 
         public bool IsWounded => PartyBelongedTo != null && PartyBelongedTo.MemberRoster.GetTroopRoster()

@@ -19,5 +19,14 @@ namespace TaleWorlds.Core
             TaleWorlds.ObjectSystem.MBObjectManager.Instance = new TaleWorlds.ObjectSystem.MBObjectManager();
             return Current = new Game { GameType = gameType };
         }
+
+        // The game's data is the ids of its objects, one a line. The driver writes it with the
+        // metadata, and the result is reported when the write ends.
+        public void Save(TaleWorlds.SaveSystem.MetaData metaData, string saveName, TaleWorlds.SaveSystem.ISaveDriver driver, Action<TaleWorlds.Library.SaveResult> onSaved)
+        {
+            var ids = ObjectManager?.GetObjectTypeList<TaleWorlds.ObjectSystem.MBObjectBase>().Select(o => o.StringId) ?? Enumerable.Empty<string>();
+            driver.Save(saveName, metaData, System.Text.Encoding.UTF8.GetBytes(string.Join("\n", ids)))
+                .ContinueWith(write => onSaved(write.IsCompletedSuccessfully ? write.Result : TaleWorlds.Library.SaveResult.FileDriverFailure));
+        }
     }
 }

@@ -3,6 +3,8 @@ namespace TaleWorlds.Core
 {
     public abstract class GameType
     {
+        internal GameTypeLoadingStates CurrentLoadingState { get; set; }
+
         protected internal virtual void OnNewGameCreated(Game game)
         {
         }

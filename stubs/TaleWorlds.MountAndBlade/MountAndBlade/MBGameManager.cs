@@ -4,12 +4,13 @@ using TaleWorlds.Core;
 
 namespace TaleWorlds.MountAndBlade
 {
-    public abstract class MBGameManager
+    public abstract class MBGameManager : GameManagerBase
     {
         protected internal abstract GameType CreateGameType();
 
         public static void StartNewGame(MBGameManager gameManager)
         {
+            Current = gameManager;
             var game = Game.CreateGame(gameManager.CreateGameType());
             var subModules = Module.CurrentModule.SubModules.ToList();
             // No module here reads the starter or initializer objects, so none is made.
@@ -17,6 +18,7 @@ namespace TaleWorlds.MountAndBlade
             game.GameType.OnNewGameCreated(game);
             subModules.ForEach(s => s.OnNewGameCreated(game, null));
             subModules.ForEach(s => s.OnGameInitializationFinished(game));
+            gameManager.IsLoaded = true;
         }
     }
 }

@@ -7,6 +7,8 @@ namespace TaleWorlds.MountAndBlade
 
         public static Module CurrentModule { get; } = new Module();
 
+        public TaleWorlds.Core.GameStateManager GlobalGameStateManager { get; } = new TaleWorlds.Core.GameStateManager();
+
         internal IReadOnlyList<MBSubModuleBase> SubModules => _subModules;
 
         internal void AddSubModule(MBSubModuleBase subModule) => _subModules.Add(subModule);

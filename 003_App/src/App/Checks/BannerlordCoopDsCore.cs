@@ -142,7 +142,7 @@ internal static class Bootstrap
 
     internal static void ReportModulePath(string modulePath)
     {
-        string resolved = C.A(ResolverState.WarSailsOn, modulePath);
+        string resolved = SaveModulePreflight.FindWarSailsMismatch(ResolverState.WarSailsOn, modulePath);
         // A null result means nothing is reported and no exit is requested.
         if (resolved == null)
         {

@@ -3,6 +3,7 @@
 using System.Collections.Concurrent;
 using GameInterface.Services.Players.Data;
 using LiteNetLib;
+using TaleWorlds.CampaignSystem;
 
 namespace GameInterface.Services.Players
 {
@@ -13,5 +14,12 @@ namespace GameInterface.Services.Players
         public void AddPlayer(NetPeer peer, Player player) => _players[peer] = player;
 
         public bool TryGetPlayer(NetPeer peer, out Player player) => _players.TryGetValue(peer, out player);
+
+        // The player who controls the hero.
+        public bool TryGetPlayer(Hero hero, out Player player)
+        {
+            player = _players.Values.FirstOrDefault(p => p.HeroId == hero.StringId);
+            return player != null;
+        }
     }
 }

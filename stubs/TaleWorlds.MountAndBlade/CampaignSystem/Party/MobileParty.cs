@@ -1,6 +1,8 @@
 // Stand-in for the engine's party on the map: its leader, troops, prisoners, faction, settlement,
 // army and battle. A new party is in the current campaign's list.
 using TaleWorlds.CampaignSystem.MapEvents;
+using TaleWorlds.CampaignSystem.Naval;
+using TaleWorlds.CampaignSystem.Party.PartyComponents;
 using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Localization;
@@ -32,6 +34,22 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public Settlement CurrentSettlement { get; set; }
 
+        public PartyComponent PartyComponent { get; set; }
+
+        public bool IsBandit { get; set; }
+
+        public bool IsGarrison { get; set; }
+
+        public CampaignVec2 Position { get; set; }
+
+        public CampaignVec2 TargetPosition { get; set; }
+
+        public AiBehavior DefaultBehavior { get; set; }
+
+        public AiBehavior ShortTermBehavior { get; set; }
+
+        public MobilePartyAi Ai { get; } = new MobilePartyAi();
+
         public Army Army { get; set; }
 
         public TroopRoster MemberRoster => Party.MemberRoster;
@@ -47,6 +65,27 @@ namespace TaleWorlds.CampaignSystem.Party
         public bool IsLordParty => LeaderHero?.IsLord == true;
 
         public bool IsMainParty => this == MainParty;
+
+        public IReadOnlyList<Ship> Ships => Party.Ships;
+
+        public ItemRoster ItemRoster => Party.ItemRoster;
+
+        // A party with ships can sail.
+        public bool HasNavalNavigationCapability => Ships.Count > 0;
+
+        public float SeeingRange { get; set; }
+
+        public bool IsInRaftState { get; internal set; }
+
+        public bool IsCaravan { get; set; }
+
+        public Hero Owner { get; set; }
+
+        public Settlement HomeSettlement { get; set; }
+
+        public PatrolPartyComponent PatrolPartyComponent => PartyComponent as PatrolPartyComponent;
+
+        public bool IsPatrolParty => PatrolPartyComponent != null;
 
         public bool IsTransitionInProgress { get; private set; }
 

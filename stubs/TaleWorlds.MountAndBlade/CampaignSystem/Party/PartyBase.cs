@@ -1,6 +1,7 @@
 // Stand-in for the engine's party of a mobile party or a settlement: its troops, prisoners and the
 // side of a battle it is on.
 using TaleWorlds.CampaignSystem.MapEvents;
+using TaleWorlds.CampaignSystem.Naval;
 using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Localization;
@@ -38,6 +39,13 @@ namespace TaleWorlds.CampaignSystem.Party
         public TroopRoster MemberRoster { get; }
 
         public TroopRoster PrisonRoster { get; }
+
+        public ItemRoster ItemRoster { get; } = new ItemRoster();
+
+        // The ships whose owner is this party.
+        internal List<Ship> ShipList { get; } = new List<Ship>();
+
+        public IReadOnlyList<Ship> Ships => ShipList;
 
         public int NumberOfHealthyMembers => MemberRoster.TotalHealthyCount;
 

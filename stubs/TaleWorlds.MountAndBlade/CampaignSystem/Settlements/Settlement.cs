@@ -16,6 +16,13 @@ namespace TaleWorlds.CampaignSystem.Settlements
 
         public static IReadOnlyList<Settlement> All => Campaign.Current?.Settlements;
 
+        // The settlement the main party is in.
+        public static Settlement CurrentSettlement => MobileParty.MainParty?.CurrentSettlement;
+
+        public static Settlement FindFirst(Func<Settlement, bool> predicate) => All?.FirstOrDefault(predicate);
+
+        public bool IsHideout { get; set; }
+
         public TextObject Name { get; set; }
 
         public bool IsFortification { get; set; }
@@ -27,5 +34,21 @@ namespace TaleWorlds.CampaignSystem.Settlements
         public PartyBase Party { get; }
 
         public Village Village { get; set; }
+
+        public Town Town { get; set; }
+
+        public bool IsTown => Town != null && !Town.IsCastle;
+
+        public bool IsCastle => Town?.IsCastle == true;
+
+        public CampaignVec2 GatePosition { get; set; }
+
+        // Where ships dock at the settlement; none until one is set.
+        public CampaignVec2? PortPosition { get; private set; }
+
+        public void SetPortPosition(CampaignVec2 position)
+        {
+            PortPosition = position;
+        }
     }
 }

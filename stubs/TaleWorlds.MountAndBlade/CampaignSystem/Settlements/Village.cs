@@ -13,5 +13,10 @@ namespace TaleWorlds.CampaignSystem.Settlements
         }
 
         public VillageStates VillageState { get; set; }
+
+        // The current campaign's villages, and the settlement that each is.
+        public static IEnumerable<Village> All => Settlement.All?.Select(s => s.Village).Where(v => v != null) ?? Enumerable.Empty<Village>();
+
+        public Settlement Settlement => Settlement.All?.FirstOrDefault(s => s.Village == this);
     }
 }

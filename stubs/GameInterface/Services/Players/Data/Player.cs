@@ -9,5 +9,11 @@ namespace GameInterface.Services.Players.Data
         }
 
         public string HeroId { get; }
+
+        // The clan of the player's hero, by id.
+        public string ClanId { get; set; }
+
+        // The party the player leads, by id.
+        public string MobilePartyId { get; set; }
     }
 }

@@ -1,0 +1,6 @@
+namespace App;
+
+/// <summary>Where a module descriptor's version came from.</summary>
+internal sealed class VersionInfo
+{
+}

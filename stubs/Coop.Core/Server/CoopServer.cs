@@ -1,0 +1,56 @@
+// Stand-in for the coop framework's server: it registers the server's services, listens on the join
+// port and has the engine load the hosted save from its "Game Saves" folder.
+using Common.Commands;
+using Common.Messaging;
+using Common.Network;
+using Coop.Core.Server.Connections;
+using Coop.Core.Server.Services.Session.Messages;
+using GameInterface;
+using GameInterface.Services.ObjectManager;
+using GameInterface.Services.Players;
+using SandBox;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.Library;
+using TaleWorlds.MountAndBlade;
+
+namespace Coop.Core.Server
+{
+    public sealed class CoopServer
+    {
+        public CoopServer()
+        {
+            ContainerProvider.Register<INetwork>(Network);
+            ContainerProvider.Register<IConnectionCollection>(Connections);
+            ContainerProvider.Register<IPlayerManager>(new PlayerManager());
+            ContainerProvider.Register<IObjectManager>(new ObjectManager());
+            ContainerProvider.Register<ICoopCommandRegistry>(Commands);
+            ContainerProvider.Register<ICoopCommandArgsFactory>(new CoopCommandArgsFactory());
+            ContainerProvider.Register<IGameInterface>(new CoopGameInterface());
+        }
+
+        public ServerNetwork Network { get; } = new ServerNetwork();
+
+        public ConnectionCollection Connections { get; } = new ConnectionCollection();
+
+        public CoopCommandRegistry Commands { get; } = new CoopCommandRegistry();
+
+        public string Password { get; private set; }
+
+        public bool IsCampaignReady { get; private set; }
+
+        // A save that is not in the engine's save folder never starts loading.
+        public void HostSaveGame(string saveName, string password, int port)
+        {
+            Password = password;
+            Network.Start(port);
+            MessageBroker.Instance.Publish(this, new ServerListening());
+            var save = TaleWorlds.Library.Common.PlatformFileHelper.GetFileFullPath(
+                new PlatformFilePath(new PlatformDirectoryPath(PlatformFileType.User, "Game Saves"), saveName + ".sav"));
+            if (!File.Exists(save))
+                return;
+            MBGameManager.StartNewGame(new SandBoxGameManager(() => new Campaign(CampaignGameMode.Campaign, null)));
+        }
+
+        public void SignalCampaignReady() => IsCampaignReady = true;
+    }
+}

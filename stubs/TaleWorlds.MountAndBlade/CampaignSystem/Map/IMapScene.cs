@@ -1,0 +1,12 @@
+// Stand-in for the engine's campaign map scene: its terrain and its navigation mesh.
+using TaleWorlds.Library;
+
+namespace TaleWorlds.CampaignSystem.Map
+{
+    public interface IMapScene
+    {
+        Vec2 GetTerrainSize();
+
+        PathFaceRecord GetFaceIndex(ref CampaignVec2 position);
+    }
+}
