@@ -10,6 +10,12 @@ namespace SandBox
     {
         public virtual Vec2 GetTerrainSize() => new Vec2(0f, 0f);
 
+        public virtual void GetMapBorders(out Vec2 minimumPosition, out Vec2 maximumPosition, out float maximumHeight)
+        {
+            minimumPosition = maximumPosition = new Vec2(0f, 0f);
+            maximumHeight = 0f;
+        }
+
         public virtual PathFaceRecord GetFaceIndex(ref CampaignVec2 position) => PathFaceRecord.NullFaceRecord;
     }
 }

@@ -10,7 +10,15 @@ namespace TaleWorlds.Library
             FaceIndex = faceIndex;
         }
 
+        public PathFaceRecord(int faceIndex, int faceGroupIndex) : this(faceIndex)
+        {
+            FaceGroupIndex = faceGroupIndex;
+        }
+
         public int FaceIndex { get; }
+
+        // The group of faces, such as a kind of ground, that the face is in.
+        public int FaceGroupIndex { get; }
 
         public bool IsValid() => FaceIndex >= 0;
     }

@@ -11,5 +11,7 @@ namespace TaleWorlds.Library
             this.x = x;
             this.y = y;
         }
+
+        public float Distance(Vec2 v) => MathF.Sqrt((x - v.x) * (x - v.x) + (y - v.y) * (y - v.y));
     }
 }

@@ -571,7 +571,7 @@ internal static class PvpRules
         var now = DateTime.UtcNow;
         // A session that Coop has already removed gives a null session to Counted, which then
         // shows nothing for it.
-        var open = Timers.Open().Select(s => Counted(sessions[s.Id], s.Id, s.Changed, s.Phase, settings)).ToList();
+        var open = Timers.Open().Select(s => Counted(sessions[s.Session], s.Session, s.Changed, s.Phase, settings)).ToList();
 
         foreach (var step in Countdowns.Plan(open, settings, now, (id, role) =>
             sessions[id] is { } session ? CoopBridge.Field(session, role == PvpCountdownRole.Caught ? "ResponderPeer" : "InitiatorPeer") : null))
@@ -752,7 +752,7 @@ internal static class PvpRules
             var timeout = PvpRule.OnTimeout(
                 Hostile(session) && (!PvpRule.CaughtPlayersTurn(phase) || StillAtWar(session)), phase, reason, rules.ResponseTimer, rules.BlockLeave);
 
-            if (timeout == PvpTimeout.Nothing)
+            if (timeout == PvpTimeout.None)
             {
                 continue;
             }

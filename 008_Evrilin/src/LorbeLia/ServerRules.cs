@@ -243,7 +243,7 @@ namespace LorbeLia
             try
             {
                 UnstuckMode mode = Settings.Unstuck;
-                if (mode == UnstuckMode.Off) return true;
+                if (mode == UnstuckMode.Allowed) return true;
 
                 object player = __args.Length > 0 ? __args[0] : null;
                 if (player == null) return true;
@@ -292,11 +292,11 @@ namespace LorbeLia
             // siege.
             MobileParty army = party?.Army?.LeaderParty;
             return new UnstuckFacts(
-                Prisoner: hero?.IsPrisoner ?? false,
-                InBattle: party?.MapEvent != null,
-                Besieging: !(party == null || (party.SiegeEvent == null && party.BesiegedSettlement == null && !(party.CurrentSettlement?.IsUnderSiege ?? false))),
-                InArmyInBattle: army != null && (army.MapEvent != null || army.SiegeEvent != null || army.BesiegedSettlement != null),
-                HostileNearby: party != null && EnemiesNear(party));
+                prisoner: hero?.IsPrisoner ?? false,
+                inFight: party?.MapEvent != null,
+                inSiege: !(party == null || (party.SiegeEvent == null && party.BesiegedSettlement == null && !(party.CurrentSettlement?.IsUnderSiege ?? false))),
+                armyInFight: army != null && (army.MapEvent != null || army.SiegeEvent != null || army.BesiegedSettlement != null),
+                enemiesNear: party != null && EnemiesNear(party));
         }
 
         /// <summary>

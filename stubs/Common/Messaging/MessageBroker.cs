@@ -2,7 +2,7 @@
 // subscriber of its type, in the order they subscribed.
 namespace Common.Messaging
 {
-    public class MessageBroker
+    public class MessageBroker : IMessageBroker
     {
         private readonly Dictionary<Type, List<WeakDelegate>> _subscribers = new Dictionary<Type, List<WeakDelegate>>();
 
@@ -16,6 +16,13 @@ namespace Common.Messaging
                     _subscribers[typeof(T)] = list = new List<WeakDelegate>();
                 list.Add(new WeakDelegate(handler));
             }
+        }
+
+        public void Unsubscribe<T>(Action<MessagePayload<T>> handler)
+        {
+            lock (_subscribers)
+                if (_subscribers.TryGetValue(typeof(T), out var list))
+                    list.RemoveAll(d => d.Is(handler));
         }
 
         public void Publish<T>(object source, T message)

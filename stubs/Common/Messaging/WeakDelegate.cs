@@ -19,6 +19,9 @@ namespace Common.Messaging
         // A static method is always alive; an instance method while its object is.
         public bool IsAlive => _target == null || _target.IsAlive;
 
+        // Whether this is the given subscriber's method on its object.
+        public bool Is(Delegate handler) => Method == handler.Method && _target?.Target == handler.Target;
+
         public object Invoke(object[] args)
         {
             var target = _target?.Target;

@@ -1,6 +1,7 @@
 // Stand-in for the coop framework's server network: it listens on a port and keeps, in order,
-// every message it sends to all players.
+// every message it sends to all players, and every one it sends to one player.
 using Common.Messaging;
+using LiteNetLib;
 
 namespace Common.Network
 {
@@ -25,5 +26,21 @@ namespace Common.Network
             lock (_sent)
                 _sent.Add(message);
         }
+
+        private readonly List<(NetPeer Peer, IMessage Message)> _sentTo = new List<(NetPeer Peer, IMessage Message)>();
+
+        public IReadOnlyList<(NetPeer Peer, IMessage Message)> SentTo
+        {
+            get { lock (_sentTo) return _sentTo.ToArray(); }
+        }
+
+        public void Send(NetPeer netPeer, IMessage message)
+        {
+            lock (_sentTo)
+                _sentTo.Add((netPeer, message));
+        }
+
+        // The stand-in has no queue to skip, so a message sent at once is sent like any other.
+        public void SendImmediate(NetPeer netPeer, IMessage message) => Send(netPeer, message);
     }
 }

@@ -12,5 +12,8 @@ namespace TaleWorlds.CampaignSystem
         }
 
         public MobileParty LeaderParty { get; }
+
+        // The parties of the current campaign in the army, its leader's among them.
+        public IEnumerable<MobileParty> Parties => Campaign.Current.MobileParties.Where(party => party.Army == this);
     }
 }

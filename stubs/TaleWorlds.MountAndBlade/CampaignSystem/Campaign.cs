@@ -33,6 +33,8 @@ namespace TaleWorlds.CampaignSystem
 
         public List<Settlement> Settlements { get; } = new List<Settlement>();
 
+        public IReadOnlyList<Kingdom> Kingdoms => MBObjectManager.Instance.GetObjectTypeList<Kingdom>();
+
         public IReadOnlyList<Hero> AliveHeroes => Hero.AllAliveHeroes.ToList();
 
         public TaleWorlds.CampaignSystem.Map.IMapScene MapSceneWrapper { get; set; }

@@ -18,6 +18,12 @@ namespace TaleWorlds.CampaignSystem
 
         public static CampaignTime DaysFromNow(float days) => new CampaignTime(Now._hours + (long)(days * HoursInDay));
 
+        private const int HoursInYear = HoursInDay * DaysInSeason * SeasonsInYear;
+
+        public static CampaignTime YearsFromNow(float years) => new CampaignTime(Now._hours + (long)(years * HoursInYear));
+
+        public float ElapsedYearsUntilNow => (Now._hours - _hours) / (float)HoursInYear;
+
         public bool IsPast => _hours < Now._hours;
 
         public static bool operator ==(CampaignTime x, CampaignTime y) => x._hours == y._hours;

@@ -19,6 +19,24 @@ namespace TaleWorlds.CampaignSystem
 
         public CharacterObject OriginalCharacter { get; private set; }
 
+        internal Dictionary<SkillObject, int> Skills { get; } = new Dictionary<SkillObject, int>();
+
+        public int GetSkillValue(SkillObject skill) => Skills.GetValueOrDefault(skill);
+
+        public int Tier { get; set; }
+
+        public int Level { get; set; }
+
+        public FormationClass DefaultFormationClass { get; set; }
+
+        public bool IsMounted { get; set; }
+
+        public bool IsRanged { get; set; }
+
+        public CharacterObject[] UpgradeTargets { get; set; }
+
+        public Equipment FirstBattleEquipment { get; set; }
+
         // A new character copied from a template: its name, culture, sex, race and body.
         internal static CharacterObject CreateFrom(CharacterObject template)
         {

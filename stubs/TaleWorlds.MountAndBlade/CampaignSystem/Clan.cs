@@ -31,5 +31,35 @@ namespace TaleWorlds.CampaignSystem
         public IFaction MapFaction => (IFaction)Kingdom ?? this;
 
         public bool IsAtWarWith(IFaction other) => FactionManager.IsAtWar(MapFaction, other.MapFaction);
+
+        public float Influence { get; set; }
+
+        public float Renown { get; private set; }
+
+        // The tier follows the renown, as the campaign's clan tier model counts it.
+        public int Tier { get; private set; }
+
+        public void AddRenown(float value, bool shouldNotifyPlayer = true)
+        {
+            Renown += value;
+            UpdateTier();
+        }
+
+        private void UpdateTier()
+        {
+            Tier = Campaign.Current.Models.ClanTierModel.CalculateTier(this);
+        }
+
+        public bool IsEliminated { get; set; }
+
+        public bool IsUnderMercenaryService { get; set; }
+
+        public bool IsBanditFaction { get; set; }
+
+        public CultureObject Culture { get; set; }
+
+        public TextObject EncyclopediaText { get; set; }
+
+        public uint Color { get; set; }
     }
 }

@@ -11,5 +11,8 @@ namespace TaleWorlds.CampaignSystem
 
         public static bool IsAtWar(IFaction faction1, IFaction faction2) =>
             Campaign.Current?.Wars.Contains((faction1, faction2)) == true;
+
+        // Whether the factions' sides are at war.
+        public static bool IsAtWarAgainstFaction(IFaction faction1, IFaction faction2) => IsAtWar(faction1.MapFaction, faction2.MapFaction);
     }
 }

@@ -6,5 +6,9 @@ namespace TaleWorlds.CampaignSystem
     public sealed class GameModels
     {
         public ShipCostModel ShipCostModel { get; set; } = new ShipCostModel();
+
+        public ClanTierModel ClanTierModel { get; set; } = new ClanTierModel();
+
+        public CharacterDevelopmentModel CharacterDevelopmentModel { get; set; } = new CharacterDevelopmentModel();
     }
 }

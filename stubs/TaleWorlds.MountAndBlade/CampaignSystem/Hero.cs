@@ -1,6 +1,8 @@
 // Stand-in for the campaign's hero, whose kind follows its character's occupation.
 using TaleWorlds.CampaignSystem.Actions;
+using TaleWorlds.CampaignSystem.CharacterDevelopment;
 using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
@@ -26,6 +28,7 @@ namespace TaleWorlds.CampaignSystem
         {
             CharacterObject = character;
             character.HeroObject = this;
+            HeroDeveloper = new HeroDeveloper(this);
         }
 
         public CharacterObject CharacterObject { get; }
@@ -56,7 +59,9 @@ namespace TaleWorlds.CampaignSystem
 
         public KillCharacterAction.KillCharacterActionDetail DeathMark { get; set; }
 
-        public MBEquipmentRoster BattleEquipment { get; set; }
+        public Equipment BattleEquipment { get; set; }
+
+        public Equipment CivilianEquipment { get; set; }
 
         public MBEquipmentRoster StealthEquipment { get; set; }
 
@@ -75,6 +80,55 @@ namespace TaleWorlds.CampaignSystem
         }
 
         public bool IsPrisoner => HeroState == CharacterStates.Prisoner;
+
+        public static IEnumerable<Hero> DeadOrDisabledHeroes =>
+            MBObjectManager.Instance?.GetObjectTypeList<Hero>().Where(hero => !hero.IsAlive) ?? Enumerable.Empty<Hero>();
+
+        public HeroDeveloper HeroDeveloper { get; }
+
+        public int Level { get; set; }
+
+        public int HitPoints { get; set; } = 100;
+
+        public int MaxHitPoints { get; set; } = 100;
+
+        private CampaignTime _birthDay;
+
+        public float Age => _birthDay.ElapsedYearsUntilNow;
+
+        public void SetBirthDay(CampaignTime birthday)
+        {
+            _birthDay = birthday;
+        }
+
+        public bool IsChild { get; set; }
+
+        public bool IsFemale => CharacterObject.IsFemale;
+
+        public Hero Spouse { get; set; }
+
+        public Hero Father { get; set; }
+
+        public Hero Mother { get; set; }
+
+        public TextObject EncyclopediaText { get; set; }
+
+        public Settlement CurrentSettlement { get; set; }
+
+        public Settlement StayingInSettlement { get; set; }
+
+        // The troops a notable offers for recruitment, by slot; an empty slot holds none.
+        public CharacterObject[] VolunteerTypes { get; set; }
+
+        // A hero's skills are his character's.
+        public int GetSkillValue(SkillObject skill) => CharacterObject.GetSkillValue(skill);
+
+        public void SetSkillValue(SkillObject skill, int value)
+        {
+            CharacterObject.Skills[skill] = value;
+        }
+
+        public int GetAttributeValue(CharacterAttribute charAttribute) => HeroDeveloper.Attributes.GetValueOrDefault(charAttribute);
 
         public bool IsWounded => PartyBelongedTo != null && PartyBelongedTo.MemberRoster.GetTroopRoster()
             .Any(element => element.Character == CharacterObject && element.WoundedNumber > 0);

@@ -14,7 +14,7 @@ namespace TaleWorlds.CampaignSystem
             return new Hero(Guid.NewGuid().ToString("N"), own)
             {
                 Culture = culture,
-                BattleEquipment = culture.DefaultBattleEquipmentRoster,
+                BattleEquipment = culture.DefaultBattleEquipmentRoster?.DefaultEquipment,
                 StealthEquipment = culture.DefaultStealthEquipmentRoster,
             };
         }

@@ -13,6 +13,8 @@ namespace TaleWorlds.CampaignSystem
 
         IFaction MapFaction { get; }
 
+        uint Color { get; }
+
         bool IsAtWarWith(IFaction other);
     }
 }

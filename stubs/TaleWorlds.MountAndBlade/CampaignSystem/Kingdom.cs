@@ -22,6 +22,19 @@ namespace TaleWorlds.CampaignSystem
 
         public IFaction MapFaction => this;
 
+        // The clans whose kingdom this is.
+        public IReadOnlyList<Clan> Clans => Clan.All.Where(clan => clan.Kingdom == this).ToList();
+
+        public bool IsEliminated { get; set; }
+
+        public CultureObject Culture { get; set; }
+
+        public TextObject EncyclopediaText { get; set; }
+
+        public uint Color { get; set; }
+
+        public uint Color2 { get; set; }
+
         public IReadOnlyList<KingdomDecision> UnresolvedDecisions => _unresolvedDecisions;
 
         public bool IsAtWarWith(IFaction other) => FactionManager.IsAtWar(this, other.MapFaction);

@@ -1,4 +1,5 @@
 // Stand-in for the engine's culture base.
+using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
 
 namespace TaleWorlds.Core
@@ -8,5 +9,7 @@ namespace TaleWorlds.Core
         public BasicCultureObject(string stringId) : base(stringId)
         {
         }
+
+        public TextObject Name { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's set of equipment a culture dresses its heroes in.
+// Stand-in for the engine's set of equipment a culture dresses its heroes in: its default equipment.
 using TaleWorlds.ObjectSystem;
 
 namespace TaleWorlds.Core
@@ -8,5 +8,7 @@ namespace TaleWorlds.Core
         public MBEquipmentRoster(string stringId) : base(stringId)
         {
         }
+
+        public Equipment DefaultEquipment { get; set; } = new Equipment();
     }
 }

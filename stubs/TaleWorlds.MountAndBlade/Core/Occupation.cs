@@ -11,5 +11,8 @@ namespace TaleWorlds.Core
         Villager,
         Bandit,
         Outlaw,
+        ChildTroop,
+        Guard,
+        Gangster,
     }
 }

@@ -78,7 +78,7 @@ namespace Evrilin.ServerRules {
         public static bool Blocks(KingdomProtectionMode mode, WarCause cause, bool declarerIsPlayers, bool targetIsPlayers) {
             // OfflineOnly and Off both return false here.
             if (mode != KingdomProtectionMode.Always) return false;
-            if (cause != WarCause.Vanilla && cause != WarCause.KingdomDecision) return false;
+            if (cause != WarCause.AiProposal && cause != WarCause.KingdomDecision) return false;
             // A war between two player kingdoms is not blocked.
             return targetIsPlayers && !declarerIsPlayers;
         }

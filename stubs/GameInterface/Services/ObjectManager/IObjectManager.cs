@@ -4,5 +4,7 @@ namespace GameInterface.Services.ObjectManager
     public interface IObjectManager
     {
         bool TryGetObject<T>(string id, out T obj);
+
+        bool TryGetId(object obj, out string id);
     }
 }

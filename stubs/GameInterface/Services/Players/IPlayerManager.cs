@@ -10,5 +10,11 @@ namespace GameInterface.Services.Players
         bool TryGetPlayer(NetPeer peer, out Player player);
 
         bool TryGetPlayer(Hero hero, out Player player);
+
+        IEnumerable<Player> Players { get; }
+
+        bool IsConnected(Player player);
+
+        bool TryGetPeer(string controllerId, out NetPeer peer);
     }
 }

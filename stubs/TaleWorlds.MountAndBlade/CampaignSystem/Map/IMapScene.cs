@@ -7,6 +7,8 @@ namespace TaleWorlds.CampaignSystem.Map
     {
         Vec2 GetTerrainSize();
 
+        void GetMapBorders(out Vec2 minimumPosition, out Vec2 maximumPosition, out float maximumHeight);
+
         PathFaceRecord GetFaceIndex(ref CampaignVec2 position);
     }
 }

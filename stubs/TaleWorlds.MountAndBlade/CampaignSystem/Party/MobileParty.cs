@@ -5,6 +5,8 @@ using TaleWorlds.CampaignSystem.Naval;
 using TaleWorlds.CampaignSystem.Party.PartyComponents;
 using TaleWorlds.CampaignSystem.Roster;
 using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.CampaignSystem.Siege;
+using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
 
@@ -43,6 +45,15 @@ namespace TaleWorlds.CampaignSystem.Party
         public CampaignVec2 Position { get; set; }
 
         public CampaignVec2 TargetPosition { get; set; }
+
+        public Vec2 GetPosition2D => new Vec2(Position.X, Position.Y);
+
+        public Settlement TargetSettlement { get; set; }
+
+        // The siege the party is in, and the settlement that the siege is of.
+        public SiegeEvent SiegeEvent { get; set; }
+
+        public Settlement BesiegedSettlement => SiegeEvent?.BesiegedSettlement;
 
         public AiBehavior DefaultBehavior { get; set; }
 

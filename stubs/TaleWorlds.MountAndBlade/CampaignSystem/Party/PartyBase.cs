@@ -36,6 +36,10 @@ namespace TaleWorlds.CampaignSystem.Party
 
         public TextObject Name => MobileParty != null ? MobileParty.Name : Settlement?.Name;
 
+        public Hero LeaderHero => MobileParty?.LeaderHero;
+
+        public IFaction MapFaction => MobileParty != null ? MobileParty.MapFaction : Settlement?.MapFaction;
+
         public TroopRoster MemberRoster { get; }
 
         public TroopRoster PrisonRoster { get; }

@@ -1,6 +1,7 @@
 // Stand-in for the engine's settlement: its owner's faction, its party and its village. A new
 // settlement is in the current campaign's list.
 using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.ObjectSystem;
 
@@ -40,6 +41,21 @@ namespace TaleWorlds.CampaignSystem.Settlements
         public bool IsTown => Town != null && !Town.IsCastle;
 
         public bool IsCastle => Town?.IsCastle == true;
+
+        public bool IsVillage => Village != null;
+
+        public CultureObject Culture { get; set; }
+
+        public float Militia { get; set; }
+
+        public TextObject EncyclopediaText { get; set; }
+
+        // A settlement is under siege while a party of the current campaign besieges it.
+        public bool IsUnderSiege => Campaign.Current?.MobileParties.Any(party => party.BesiegedSettlement == this) == true;
+
+        public CampaignVec2 Position { get; set; }
+
+        public Vec2 GetPosition2D => new Vec2(Position.X, Position.Y);
 
         public CampaignVec2 GatePosition { get; set; }
 

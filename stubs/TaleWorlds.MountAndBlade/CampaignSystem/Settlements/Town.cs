@@ -15,5 +15,15 @@ namespace TaleWorlds.CampaignSystem.Settlements
         public bool IsCastle { get; set; }
 
         public TextObject Name => Settlement.Name;
+
+        public float Prosperity { get; set; }
+
+        public float Loyalty { get; set; }
+
+        public float Security { get; set; }
+
+        public float FoodStocks { get; set; }
+
+        public TaleWorlds.CampaignSystem.Party.MobileParty GarrisonParty { get; set; }
     }
 }

@@ -14,6 +14,11 @@ namespace TaleWorlds.CampaignSystem.Settlements
 
         public VillageStates VillageState { get; set; }
 
+        public float Hearth { get; set; }
+
+        // The town or castle that the village belongs to.
+        public Settlement Bound { get; set; }
+
         // The current campaign's villages, and the settlement that each is.
         public static IEnumerable<Village> All => Settlement.All?.Select(s => s.Village).Where(v => v != null) ?? Enumerable.Empty<Village>();
 

@@ -10,6 +10,9 @@ namespace GameInterface.Services.Players.Data
 
         public string HeroId { get; }
 
+        // The id the player connects under.
+        public string ControllerId { get; set; }
+
         // The clan of the player's hero, by id.
         public string ClanId { get; set; }
 
