@@ -33,19 +33,9 @@ public class HostTests
     [Fact]
     public void TheStagedStartLoadsTheModuleAndStopsAtTheHiddenStringTable()
     {
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "BannerlordCoop.slnx")))
-            root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar))!;
-        var psi = new ProcessStartInfo("dotnet")
-        {
-            RedirectStandardOutput = true,
-            WorkingDirectory = Path.Combine(root, "stage", "engine", "bin", "Win64_Shipping_Server"),
-        };
-        foreach (var arg in (string[])["TaleWorlds.Starter.DotNetCore.dll", "_MODULES_*Native*SandBoxCore*Sandbox*Coop*DedicatedServer.Windows*_MODULES_", "/dedicatedcustomserver", "7210", "EU", "0"])
-            psi.ArgumentList.Add(arg);
         using var host = new HostRun();
-        psi.Environment[DsConfig.UserDirVariable] = host.Data;
-        using var starter = Process.Start(psi)!;
+        using var starter = StagedEngine.Start("Native*SandBoxCore*Sandbox*Coop*DedicatedServer.Windows",
+            new Dictionary<string, string?> { [DsConfig.UserDirVariable] = host.Data });
         var output = starter.StandardOutput.ReadToEnd();
         Assert.True(starter.WaitForExit(60_000));
 

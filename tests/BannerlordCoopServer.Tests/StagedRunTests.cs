@@ -41,10 +41,7 @@ internal sealed class StagedCopy : IDisposable
 
     public StagedCopy()
     {
-        var stage = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(stage, "BannerlordCoop.slnx")))
-            stage = Path.GetDirectoryName(stage.TrimEnd(Path.DirectorySeparatorChar))!;
-        stage = Path.Combine(stage, "stage");
+        var stage = StagedEngine.Stage;
         foreach (var file in Directory.GetFiles(stage, "*", SearchOption.AllDirectories))
         {
             var relative = Path.GetRelativePath(stage, file);

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Xunit;
 
 namespace CoopSaveRescue.Tests;
@@ -6,37 +5,10 @@ namespace CoopSaveRescue.Tests;
 /// <summary>The staged engine copied to a temporary folder, started with this module listed.</summary>
 public class StagedLoadTests
 {
-    private static string Start(string engine, string? mode)
-    {
-        var psi = new ProcessStartInfo("dotnet")
-        {
-            WorkingDirectory = Path.Combine(engine, "bin", "Win64_Shipping_Server"),
-            RedirectStandardOutput = true,
-        };
-        foreach (var arg in (string[])["TaleWorlds.Starter.DotNetCore.dll",
-                     "_MODULES_*Native*SandBoxCore*Sandbox*DedicatedServer.CoopSaveRescue*_MODULES_", "/dedicatedcustomserver", "7210", "EU", "0"])
-            psi.ArgumentList.Add(arg);
-        psi.Environment[SubModule.ModeVariable] = mode;
-        using var engineProcess = Process.Start(psi)!;
-        var ready = Task.Run(() =>
-        {
-            string? line;
-            while ((line = engineProcess.StandardOutput.ReadLine()) != null && !line.Contains("Ready in")) { }
-            return line ?? "";
-        });
-        var started = ready.Wait(60_000);
-        engineProcess.Kill(true);
-        Assert.True(started);
-        return ready.Result;
-    }
-
     [Fact]
     public void TheModuleLoadsWithEveryPatchInTheModeOfTheVariableElseOfTheFileBesideItsDll()
     {
-        var stage = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(stage, "BannerlordCoop.slnx")))
-            stage = Path.GetDirectoryName(stage.TrimEnd(Path.DirectorySeparatorChar))!;
-        stage = Path.Combine(stage, "stage", "engine");
+        var stage = Path.Combine(StagedEngine.Stage, "engine");
         var engine = Directory.CreateTempSubdirectory("rescue-").FullName;
         try
         {
@@ -49,8 +21,10 @@ public class StagedLoadTests
             File.WriteAllText(Path.Combine(engine, "Modules", "DedicatedServer.CoopSaveRescue", "bin", "Win64_Shipping_Server",
                 SubModule.ModeFile), " LOAD\n");
 
-            Assert.Contains("Ready in full mode (14 of 14 checks active", Start(engine, "full"));
-            Assert.Contains("Ready in load mode (14 of 14 checks active", Start(engine, null));
+            string? Start(string? mode) => StagedEngine.FirstLine("Native*SandBoxCore*Sandbox*DedicatedServer.CoopSaveRescue", "Ready in",
+                new Dictionary<string, string?> { [SubModule.ModeVariable] = mode }, engine);
+            Assert.Contains("Ready in full mode (14 of 14 checks active", Start("full"));
+            Assert.Contains("Ready in load mode (14 of 14 checks active", Start(null));
         }
         finally
         {
