@@ -41,15 +41,7 @@ internal sealed class StagedCopy : IDisposable
 
     public StagedCopy()
     {
-        var stage = StagedEngine.Stage;
-        foreach (var file in Directory.GetFiles(stage, "*", SearchOption.AllDirectories))
-        {
-            var relative = Path.GetRelativePath(stage, file);
-            if (relative.StartsWith("data" + Path.DirectorySeparatorChar))
-                continue;
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Root, relative))!);
-            File.Copy(file, Path.Combine(Root, relative));
-        }
+        StagedEngine.Copy(StagedEngine.Stage, Root, except: "data");
         var module = Path.Combine(Root, "engine", "Modules", "DedicatedServer.Windows");
         var bin = Path.Combine(module, "bin", "Win64_Shipping_Server");
         Directory.CreateDirectory(bin);

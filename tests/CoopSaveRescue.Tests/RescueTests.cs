@@ -14,6 +14,7 @@ using TaleWorlds.Core;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using Xunit;
+using static StagedEngine;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -34,16 +35,6 @@ public class RescueTests
         Module.OnSubModuleLoad();
         Module.OnBeforeInitialModuleScreenSetAsRoot();
     });
-
-    private static string Logged(Action action)
-    {
-        var console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return log.ToString();
-    }
 
     // A tick of the server, the given seconds after the campaign was first seen.
     private static string Tick(double seconds = 0)

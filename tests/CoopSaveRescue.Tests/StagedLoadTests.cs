@@ -12,12 +12,7 @@ public class StagedLoadTests
         var engine = Directory.CreateTempSubdirectory("rescue-").FullName;
         try
         {
-            foreach (var file in Directory.GetFiles(stage, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(engine, Path.GetRelativePath(stage, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
-                File.Copy(file, copy);
-            }
+            StagedEngine.Copy(stage, engine);
             File.WriteAllText(Path.Combine(engine, "Modules", "DedicatedServer.CoopSaveRescue", "bin", "Win64_Shipping_Server",
                 SubModule.ModeFile), " LOAD\n");
 

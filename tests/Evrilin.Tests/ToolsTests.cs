@@ -30,6 +30,7 @@ using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 using Xunit;
+using static StagedEngine;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -42,7 +43,6 @@ namespace Evrilin.Tests;
 /// </summary>
 public class ToolsTests
 {
-    private static readonly string Root = FindRoot();
     private static readonly string Data = Directory.CreateTempSubdirectory("evrilin-").FullName;
     private static readonly string SettingsFile = Path.Combine(Data, ClanCapSettings.FileName);
     private static readonly ObjectManager Objects = new ObjectManager();
@@ -64,24 +64,6 @@ public class ToolsTests
         Module.OnBeforeInitialModuleScreenSetAsRoot();
         Game.CreateGame(new Campaign(CampaignGameMode.Campaign, null));
     });
-
-    private static string FindRoot()
-    {
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "BannerlordCoop.slnx")))
-            root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar))!;
-        return root;
-    }
-
-    private static string Logged(Action action)
-    {
-        var console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return log.ToString();
-    }
 
     private static string Call(string line)
     {

@@ -20,6 +20,7 @@ using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
 using Xunit;
+using static StagedEngine;
 using static ImprovedGarrisonsCoopCompat.OwnerRules;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -44,16 +45,6 @@ public class CompatTests
         Array.ForEach(Modules, m => m.OnGameStart(game, null));
     });
     private static readonly NetManager Network = new NetManager(new EventBasedNetListener());
-
-    private static string Logged(Action action)
-    {
-        var console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return log.ToString();
-    }
 
     public CompatTests()
     {

@@ -3,15 +3,42 @@ using System.Diagnostics;
 /// <summary>The staged deployment that the build writes to stage/, and its engine started with a module list.</summary>
 internal static class StagedEngine
 {
-    internal static string Stage
+    /// <summary>The checkout's root, beside the solution.</summary>
+    internal static string Root
     {
         get
         {
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "BannerlordCoop.slnx")))
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar))!;
-            return Path.Combine(root, "stage");
+            return root;
         }
+    }
+
+    internal static string Stage => Path.Combine(Root, "stage");
+
+    /// <summary>Copies every file under source to target, but those under its folder named except.</summary>
+    internal static void Copy(string source, string target, string? except = null)
+    {
+        foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+        {
+            var relative = Path.GetRelativePath(source, file);
+            if (except != null && relative.StartsWith(except + Path.DirectorySeparatorChar))
+                continue;
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(target, relative))!);
+            File.Copy(file, Path.Combine(target, relative));
+        }
+    }
+
+    /// <summary>What the action writes to the console.</summary>
+    internal static string Logged(Action action)
+    {
+        var console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { action(); }
+        finally { Console.SetOut(console); }
+        return log.ToString();
     }
 
     /// <summary>Starts the starter of the engine folder (the stage's by default) as the launcher does.</summary>
