@@ -4,6 +4,7 @@ namespace Common
 {
     public static class ModInformation
     {
+        // Set when the framework's server is made.
         public static bool IsServer { get; set; }
 
         public static bool IsClient => !IsServer;

@@ -10,7 +10,6 @@ using Coop.Core.Server.Connections.Messages;
 using DedicatedServer;
 using DedicatedServer.Windows;
 using GameInterface;
-using GameInterface.Services.ObjectManager;
 using GameInterface.Services.Players;
 using GameInterface.Services.Players.Data;
 using LiteNetLib;
@@ -108,8 +107,6 @@ public static class Child
         hero.SetName(new TextObject("Ann"), new TextObject("Ann"));
         ContainerProvider.TryResolve(out IConnectionCollection connections);
         ContainerProvider.TryResolve(out IPlayerManager players);
-        ContainerProvider.TryResolve(out IObjectManager objects);
-        ((ObjectManager)objects).AddExisting(hero.StringId, hero);
         ((PlayerManager)players).AddPlayer(peers[0], new Player(hero.StringId));
         foreach (var peer in peers)
         {

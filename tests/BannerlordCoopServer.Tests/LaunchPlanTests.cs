@@ -102,41 +102,4 @@ public class LaunchPlanTests
             Assert.Equal(10, code);
         }
     }
-
-    [Fact]
-    public void DevModuleSyncMirrorsTheDevBuildOverTheStagedCoopModule()
-    {
-        using var d = new Deployment();
-        var dev = Path.Combine(d.Root, "dev", "Modules", "Coop");
-        var devBin = Path.Combine(dev, "bin", "Win64_Shipping_Client");
-        Directory.CreateDirectory(devBin);
-        Directory.CreateDirectory(Path.Combine(dev, "ModuleData"));
-        File.WriteAllText(Path.Combine(dev, "ModuleData", "items.xml"), "<Items/>");
-        File.WriteAllText(Path.Combine(dev, "SubModule.xml"),
-            "<Module><Id value=\"Coop\"/><ModuleCategory value=\"Multiplayer\"/><Xmls><XmlNode><XmlName id=\"Items\" path=\"items\"/></XmlNode></Xmls>"
-            + "<SubModules><SubModule><DLLName value=\"Coop.dll\"/></SubModule></SubModules></Module>");
-        foreach (var dll in new[] { "Coop.Core.dll", "TaleWorlds.MountAndBlade.View.dll", "0Harmony.dll" })
-            File.WriteAllText(Path.Combine(devBin, dll), "dev");
-        var staged = Path.Combine(d.Modules, "Coop", "bin", "Win64_Shipping_Server");
-        File.WriteAllText(Path.Combine(staged, "0Harmony.dll"), "staged");
-        File.WriteAllText(Path.Combine(staged, "Stale.dll"), "old");
-        d.Write("server-config.json", "{ \"devModuleRoot\": \"" + dev.Replace("\\", "\\\\") + "\" }");
-
-        var plan = d.Resolve(out _);
-        Assert.True(plan.SyncDevModule(out var code));
-
-        Assert.Equal(0, code);
-        Assert.Equal("dev", File.ReadAllText(Path.Combine(staged, "Coop.Core.dll")));
-        Assert.Equal("staged", File.ReadAllText(Path.Combine(staged, "0Harmony.dll")));
-        Assert.False(File.Exists(Path.Combine(staged, "Stale.dll")));
-        var xml = File.ReadAllText(Path.Combine(d.Modules, "Coop", "SubModule.xml"));
-        Assert.DoesNotContain("ModuleCategory", xml);
-        Assert.DoesNotContain("Coop.dll", xml);
-        Assert.StartsWith("3 copied, 1 removed", plan.DevSyncSummary);
-
-        // A checkout without its Coop.Core.dll stops the launch before anything is written.
-        File.Delete(Path.Combine(devBin, "Coop.Core.dll"));
-        Assert.False(plan.SyncDevModule(out code));
-        Assert.Equal(7, code);
-    }
 }

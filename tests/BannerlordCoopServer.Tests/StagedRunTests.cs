@@ -102,6 +102,47 @@ public class StagedRunTests
     }
 
     [Fact]
+    public void ADevBuildOfTheCoopModuleIsMirroredOverTheStagedOneBeforeTheEngineStarts()
+    {
+        using var stage = new StagedCopy();
+        var dev = Path.Combine(stage.Root, "dev", "Modules", "Coop");
+        var devBin = Path.Combine(dev, "bin", "Win64_Shipping_Client");
+        Directory.CreateDirectory(devBin);
+        Directory.CreateDirectory(Path.Combine(dev, "ModuleData"));
+        File.WriteAllText(Path.Combine(dev, "ModuleData", "items.xml"), "<Items/>");
+        File.WriteAllText(Path.Combine(dev, "SubModule.xml"),
+            "<Module><Id value=\"Coop\"/><ModuleCategory value=\"Multiplayer\"/><Xmls><XmlNode><XmlName id=\"Items\" path=\"items\"/></XmlNode></Xmls>"
+            + "<SubModules><SubModule><DLLName value=\"Coop.dll\"/></SubModule></SubModules></Module>");
+        foreach (var dll in new[] { "Coop.Core.dll", "TaleWorlds.MountAndBlade.View.dll", "0Harmony.dll" })
+            File.WriteAllText(Path.Combine(devBin, dll), "dev");
+        Directory.CreateDirectory(stage.Data);
+        File.WriteAllText(Path.Combine(stage.Data, "server-config.json"), "{ \"devModuleRoot\": \"" + dev.Replace("\\", "\\\\") + "\" }");
+        var staged = Path.Combine(stage.Root, "engine", "Modules", "Coop", "bin", "Win64_Shipping_Server");
+        var harmony = File.ReadAllBytes(Path.Combine(staged, "0Harmony.dll"));
+
+        var launcher = stage.Launch("--accept-eula", "--no-tui");
+        launcher.StandardInput.Close();
+        var (output, _) = Finish(launcher);
+
+        Assert.Contains("synced: 3 copied, ", output);
+        Assert.Contains("[DedicatedServer] SERVING", output);
+        Assert.Equal("dev", File.ReadAllText(Path.Combine(staged, "Coop.Core.dll")));
+        Assert.Equal(harmony, File.ReadAllBytes(Path.Combine(staged, "0Harmony.dll")));
+        Assert.False(File.Exists(Path.Combine(staged, "Common.dll")));
+        var xml = File.ReadAllText(Path.Combine(stage.Root, "engine", "Modules", "Coop", "SubModule.xml"));
+        Assert.DoesNotContain("ModuleCategory", xml);
+        Assert.DoesNotContain("Coop.dll", xml);
+
+        // A checkout without its Coop.Core.dll stops the launch before anything is written.
+        File.Delete(Path.Combine(devBin, "Coop.Core.dll"));
+        launcher = stage.Launch("--accept-eula", "--no-tui");
+        launcher.StandardInput.Close();
+        (output, _) = Finish(launcher);
+        Assert.Equal(7, launcher.ExitCode);
+        Assert.DoesNotContain("SERVING", output);
+    }
+
+    [Fact]
     public void WithoutAcceptanceNoEngineStarts()
     {
         using var stage = new StagedCopy();

@@ -8,6 +8,7 @@ using Coop.Naval.PortScreen;
 using Coop.Naval.PortScreen.Data;
 using Coop.Naval.PortScreen.Interfaces;
 using Coop.Naval.PortScreen.Messages;
+using Coop.Core.Server;
 using GameInterface;
 using GameInterface.Policies;
 using GameInterface.Services.MobileParties.Messages.Behavior;
@@ -35,13 +36,14 @@ using Xunit;
 namespace CoopNaval.Tests;
 
 /// <summary>
-/// The module loaded once, as the engine loads it; each test builds a naval campaign on the
-/// stand-ins and calls the patched behaviours on the server or on a client.
+/// The module loaded once, as the engine loads it; each test makes the coop framework's server, as
+/// the host does, builds a naval campaign on the stand-ins and calls the patched behaviours on the
+/// server or, once a case clears the server flag, on a client.
 /// </summary>
 public class NavalPatchTests
 {
-    private readonly PlayerManager _players = new();
-    private readonly ObjectManager _objects = new();
+    private readonly ObjectManager _objects = new CoopServer().Objects;
+    private readonly PlayerManager _players = ContainerProvider.TryResolve(out IPlayerManager players) ? (PlayerManager)players : null;
     private readonly Campaign _campaign = (Campaign)Game.CreateGame(new Campaign(CampaignGameMode.Campaign, null)).GameType;
     private readonly Settlement _port = new("port");
     private readonly MobileParty _main;
@@ -54,15 +56,13 @@ public class NavalPatchTests
 
     public NavalPatchTests()
     {
-        ContainerProvider.Register<IPlayerManager>(_players);
-        ContainerProvider.Register<IObjectManager>(_objects);
         _port.SetPortPosition(default);
         _campaign.MainParty = _main = Party("main", player: true);
         _main.CurrentSettlement = _port;
-        ModInformation.IsServer = true;
     }
 
-    // A party led by the leader of its own clan, who is a player's hero when asked.
+    // A party led by the leader of its own clan, who is a player's hero when asked; the campaign
+    // held none of them when the framework's server learnt its objects.
     private MobileParty Party(string id, bool player = false, float x = 0)
     {
         var hero = new Hero(id, new CharacterObject(id)) { Clan = new Clan(id) };
@@ -97,15 +97,15 @@ public class NavalPatchTests
         var aiShip = Ship(ai.Party, 100, 40);
         var playerShip = Ship(_main.Party, 100, 40);
 
-        ModInformation.IsServer = false;
-        behavior.DailyTickParty(ai);
-        Assert.Equal(40, aiShip.HitPoints);
-
-        ModInformation.IsServer = true;
         behavior.DailyTickParty(_main);
         behavior.DailyTickParty(ai);
         Assert.Equal(40, playerShip.HitPoints);
         Assert.Equal(100, aiShip.HitPoints);
+
+        aiShip.HitPoints = 40;
+        ModInformation.IsServer = false;
+        behavior.DailyTickParty(ai);
+        Assert.Equal(40, aiShip.HitPoints);
     }
 
     [Fact]
@@ -150,10 +150,6 @@ public class NavalPatchTests
         var hero = _main.LeaderHero;
         _main.IsInRaftState = true;
 
-        ModInformation.IsServer = false;
-        behavior.OnSettlementEntered(_main, _port, hero);
-        Assert.True(_main.IsInRaftState);
-        ModInformation.IsServer = true;
         behavior.OnSettlementEntered(_main, _port, hero);
         Assert.False(_main.IsInRaftState);
 
@@ -165,6 +161,8 @@ public class NavalPatchTests
 
         ModInformation.IsServer = false;
         _main.IsInRaftState = true;
+        behavior.OnSettlementEntered(_main, _port, hero);
+        Assert.True(_main.IsInRaftState);
         behavior.OnMobilePartyRaftStateChanged(_main);
         Assert.Equal("player_raft_state", _campaign.CurrentMenuContext.GameMenu.StringId);
         _main.IsInRaftState = false;
@@ -212,9 +210,8 @@ public class NavalPatchTests
 
         var updates = Published<UpdateItemRosterVersionAfterPerkChange>(() =>
         {
-            ModInformation.IsServer = false;
             behavior.OnPerkOpened(_main.LeaderHero, NavalPerks.Boatswain.GildedPurse);
-            ModInformation.IsServer = true;
+            ModInformation.IsServer = false;
             behavior.OnPerkOpened(_main.LeaderHero, NavalPerks.Boatswain.GildedPurse);
         });
         Assert.Equal(1, roster.VersionNo);

@@ -6,12 +6,12 @@ namespace Evrilin.Tests;
 public class StagedLoadTests
 {
     [Fact]
-    public void TheModuleLoadsInTheStageAndPatchesTheGame()
+    public void TheModuleLoadsInTheStageBesideCoopAndStartsTheSettingsSync()
     {
         var data = Directory.CreateTempSubdirectory("evrilin-stage-").FullName;
-        var line = StagedEngine.FirstLine("Native*SandBoxCore*Sandbox*Coop*DedicatedServer.EvrilinTools", "[LorbeLia]",
+        var line = StagedEngine.FirstLine("Native*SandBoxCore*Sandbox*Coop*DedicatedServer.EvrilinTools", "[LorbeLia] ServerSync",
             new Dictionary<string, string?> { ["EVRILIN_SERVER_DATA_DIR"] = data });
         Directory.Delete(data, true);
-        Assert.Equal("[LorbeLia] Player kingdom protection: the hooks resolved (ConsiderWar, GetRandomWarDecision, ApplyByKingdomDecision).", line);
+        Assert.Equal("[LorbeLia] ServerSync started for " + Path.Combine(StagedEngine.Stage, "engine", "Modules", "DedicatedServer.EvrilinTools") + ".", line);
     }
 }

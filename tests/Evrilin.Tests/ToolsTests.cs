@@ -2,6 +2,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Common.Messaging;
 using Common.Network;
+using Coop.Core.Server;
 using Evrilin.ServerRules;
 using GameInterface;
 using GameInterface.Services.Chat.Messages;
@@ -37,17 +38,18 @@ using static StagedEngine;
 namespace Evrilin.Tests;
 
 /// <summary>
-/// The module loaded once, as the engine loads it on a dedicated server beside the coop framework,
-/// with the settings file that the launcher seeds from the shipped default, and one campaign; each
-/// test uses objects and players of its own and writes the settings it needs.
+/// The module loaded once, as the engine loads it on a dedicated server after the coop module, with
+/// the settings file that the launcher seeds from the shipped default, the coop framework's server
+/// and one campaign; each test uses objects and players of its own and writes the settings it needs.
 /// </summary>
 public class ToolsTests
 {
     private static readonly string Data = Directory.CreateTempSubdirectory("evrilin-").FullName;
     private static readonly string SettingsFile = Path.Combine(Data, ClanCapSettings.FileName);
-    private static readonly ObjectManager Objects = new ObjectManager();
-    private static readonly PlayerManager Players = new PlayerManager();
-    private static readonly ServerNetwork Network = new ServerNetwork();
+    private static readonly CoopServer Server = new CoopServer();
+    private static readonly ObjectManager Objects = Server.Objects;
+    private static readonly PlayerManager Players = ContainerProvider.TryResolve(out IPlayerManager players) ? (PlayerManager)players : null;
+    private static readonly ServerNetwork Network = Server.Network;
     private static readonly MBSubModuleBase Module = new ToolsSubModule();
     private static int _edits;
     private static readonly string LoadLog = Logged(() =>
@@ -55,11 +57,7 @@ public class ToolsTests
         Environment.SetEnvironmentVariable(ClanCapSettings.ServerDataDirVariable, Data);
         File.Copy(Path.Combine(Root, "008_Evrilin", "evrilin-server-tools.default.json"), SettingsFile);
         GameNetwork.IsDedicatedServer = true;
-        ContainerProvider.Register<IObjectManager>(Objects);
-        ContainerProvider.Register<IPlayerManager>(Players);
-        ContainerProvider.Register<INetwork>(Network);
-        // The coop framework's assemblies, loaded as on a coop server.
-        GC.KeepAlive(new[] { typeof(Coop.Core.Server.ServerModule), typeof(ProtoBuf.ProtoContractAttribute), typeof(NetPeer) });
+        ((MBSubModuleBase)new Coop.Core.SubModule()).OnSubModuleLoad();
         Module.OnSubModuleLoad();
         Module.OnBeforeInitialModuleScreenSetAsRoot();
         Game.CreateGame(new Campaign(CampaignGameMode.Campaign, null));
@@ -91,6 +89,7 @@ public class ToolsTests
 
     private static string Tick(float dt) => Logged(() => Module.OnApplicationTick(dt));
 
+    // An object of the test's own, which the campaign did not hold when the framework learnt its objects.
     private static T Add<T>(T obj) where T : MBObjectBase
     {
         Objects.AddExisting(obj.StringId, obj);

@@ -1,5 +1,8 @@
-// Stand-in for the coop framework's server: it registers the server's services, listens on the join
-// port and has the engine load the hosted save from its "Game Saves" folder.
+// Stand-in for the coop framework's server: made, it marks this process as the server and registers
+// the server's services; it listens on the join port and has the engine load the hosted save from
+// its "Game Saves" folder, whose heroes, clans, kingdoms, parties and settlements its object manager
+// then knows by their ids.
+using Common;
 using Common.Commands;
 using Common.Messaging;
 using Common.Network;
@@ -10,8 +13,11 @@ using GameInterface.Services.ObjectManager;
 using GameInterface.Services.Players;
 using SandBox;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.ObjectSystem;
 
 namespace Coop.Core.Server
 {
@@ -19,10 +25,11 @@ namespace Coop.Core.Server
     {
         public CoopServer()
         {
+            ModInformation.IsServer = true;
             ContainerProvider.Register<INetwork>(Network);
             ContainerProvider.Register<IConnectionCollection>(Connections);
             ContainerProvider.Register<IPlayerManager>(new PlayerManager());
-            ContainerProvider.Register<IObjectManager>(new ObjectManager());
+            ContainerProvider.Register<IObjectManager>(Objects);
             ContainerProvider.Register<ICoopCommandRegistry>(Commands);
             ContainerProvider.Register<ICoopCommandArgsFactory>(new CoopCommandArgsFactory());
             ContainerProvider.Register<IGameInterface>(new CoopGameInterface());
@@ -33,6 +40,8 @@ namespace Coop.Core.Server
         public ConnectionCollection Connections { get; } = new ConnectionCollection();
 
         public CoopCommandRegistry Commands { get; } = new CoopCommandRegistry();
+
+        public ObjectManager Objects { get; } = new ObjectManager();
 
         public string Password { get; private set; }
 
@@ -49,6 +58,10 @@ namespace Coop.Core.Server
             if (!File.Exists(save))
                 return;
             MBGameManager.StartNewGame(new SandBoxGameManager(() => new Campaign(CampaignGameMode.Campaign, null)));
+            var objects = MBObjectManager.Instance;
+            foreach (var obj in objects.GetObjectTypeList<Hero>().Concat<MBObjectBase>(objects.GetObjectTypeList<Clan>())
+                .Concat(objects.GetObjectTypeList<Kingdom>()).Concat(MobileParty.All).Concat(Settlement.All))
+                Objects.AddExisting(obj.StringId, obj);
         }
 
         public void SignalCampaignReady() => IsCampaignReady = true;
