@@ -9,11 +9,8 @@ using Coop.Naval.PortScreen.Data;
 using Coop.Naval.PortScreen.Interfaces;
 using Coop.Naval.PortScreen.Messages;
 using Coop.Core.Server;
-using GameInterface;
 using GameInterface.Policies;
 using GameInterface.Services.MobileParties.Messages.Behavior;
-using GameInterface.Services.ObjectManager;
-using GameInterface.Services.Players;
 using GameInterface.Services.Players.Data;
 using LiteNetLib;
 using NavalDLC.CampaignBehaviors;
@@ -42,8 +39,7 @@ namespace CoopNaval.Tests;
 /// </summary>
 public class NavalPatchTests
 {
-    private readonly ObjectManager _objects = new CoopServer().Objects;
-    private readonly PlayerManager _players = ContainerProvider.TryResolve(out IPlayerManager players) ? (PlayerManager)players : null;
+    private readonly CoopServer _server = new();
     private readonly Campaign _campaign = (Campaign)Game.CreateGame(new Campaign(CampaignGameMode.Campaign, null)).GameType;
     private readonly Settlement _port = new("port");
     private readonly MobileParty _main;
@@ -69,9 +65,9 @@ public class NavalPatchTests
         var party = new MobileParty(id) { LeaderHero = hero, ActualClan = hero.Clan, Owner = hero, Position = new CampaignVec2(new Vec2(x, 0), false) };
         hero.Clan.Leader = hero;
         hero.PartyBelongedTo = party;
-        _objects.AddExisting(id, party);
+        _server.Objects.AddExisting(id, party);
         if (player)
-            _players.AddPlayer((NetPeer)RuntimeHelpers.GetUninitializedObject(typeof(NetPeer)), new Player(id) { MobilePartyId = id });
+            _server.Players.AddPlayer((NetPeer)RuntimeHelpers.GetUninitializedObject(typeof(NetPeer)), new Player(id) { MobilePartyId = id });
         return party;
     }
 

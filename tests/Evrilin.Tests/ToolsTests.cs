@@ -4,7 +4,6 @@ using Common.Messaging;
 using Common.Network;
 using Coop.Core.Server;
 using Evrilin.ServerRules;
-using GameInterface;
 using GameInterface.Services.Chat.Messages;
 using GameInterface.Services.Clans.Handlers;
 using GameInterface.Services.MapEvents.PlayerPartyInteractions;
@@ -48,7 +47,7 @@ public class ToolsTests
     private static readonly string SettingsFile = Path.Combine(Data, ClanCapSettings.FileName);
     private static readonly CoopServer Server = new CoopServer();
     private static readonly ObjectManager Objects = Server.Objects;
-    private static readonly PlayerManager Players = ContainerProvider.TryResolve(out IPlayerManager players) ? (PlayerManager)players : null;
+    private static readonly PlayerManager Players = Server.Players;
     private static readonly ServerNetwork Network = Server.Network;
     private static readonly MBSubModuleBase Module = new ToolsSubModule();
     private static int _edits;

@@ -28,7 +28,7 @@ namespace Coop.Core.Server
             ModInformation.IsServer = true;
             ContainerProvider.Register<INetwork>(Network);
             ContainerProvider.Register<IConnectionCollection>(Connections);
-            ContainerProvider.Register<IPlayerManager>(new PlayerManager());
+            ContainerProvider.Register<IPlayerManager>(Players);
             ContainerProvider.Register<IObjectManager>(Objects);
             ContainerProvider.Register<ICoopCommandRegistry>(Commands);
             ContainerProvider.Register<ICoopCommandArgsFactory>(new CoopCommandArgsFactory());
@@ -40,6 +40,8 @@ namespace Coop.Core.Server
         public ConnectionCollection Connections { get; } = new ConnectionCollection();
 
         public CoopCommandRegistry Commands { get; } = new CoopCommandRegistry();
+
+        public PlayerManager Players { get; } = new PlayerManager();
 
         public ObjectManager Objects { get; } = new ObjectManager();
 
