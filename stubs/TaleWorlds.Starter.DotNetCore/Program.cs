@@ -1,5 +1,5 @@
-// Stand-in for the engine's dedicated-server starter: loads the modules that _MODULES_ names and
-// runs their sub-modules' hooks.
+// Stand-in for the engine's dedicated-server starter: loads the modules that _MODULES_ names, runs
+// their sub-modules' hooks and ticks the game that they start.
 using System.Diagnostics;
 using System.Reflection;
 using System.Xml.Linq;
@@ -55,6 +55,15 @@ namespace TaleWorlds.Starter.DotNetCore
                 clock.Restart();
                 if (!Run(subModules, "OnApplicationTick", s => s.OnApplicationTick(dt)))
                     return FailureExitCode;
+                // A game that the modules started loads over these ticks.
+                try
+                {
+                    TaleWorlds.Core.GameManagerBase.Current?.OnTick(dt);
+                }
+                catch (Exception e)
+                {
+                    return Fail("the game's tick threw " + e);
+                }
             }
             return 0;
         }

@@ -12,8 +12,12 @@ using DedicatedServer.Windows;
 using GameInterface;
 using GameInterface.Services.Players;
 using GameInterface.Services.Players.Data;
+using HarmonyLib;
 using LiteNetLib;
+using NavalDLC;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
@@ -26,10 +30,11 @@ namespace App.Tests;
 /// This assembly run as the engine's process: it loads the server module and calls its hooks as
 /// the starter does. "load" runs the module's load hook, which ends at the version lock; "host"
 /// runs the host's load behind the lock and ticks it: its first tick starts the coop server (not
-/// with --booting, which keeps it in its boot wait), and the next one would end at the lock when
-/// the campaign has loaded, so --running sets the campaign running as the host does behind it.
-/// --players has two players connect, and --patches checks what the host's patches changed. A
-/// host prints "@@ready", then runs the console lines it reads until the line "test.done".
+/// with --booting, which keeps it in its boot wait), and its campaign loads over the ticks until
+/// the host sets it running, behind the lock's second check, which it makes once the campaign has
+/// loaded. --players has two players connect, --patches checks what the host's patches changed,
+/// and --naval gives the new world a village and checks the naval map installed into it. A host
+/// prints "@@ready", then runs the console lines it reads until the line "test.done".
 /// </summary>
 public static class Child
 {
@@ -56,10 +61,20 @@ public static class Child
         {
             // The boot wait has passed, so the first tick starts the coop server.
             Field("gameLoopStartTicks").SetValue(null, Environment.TickCount64 - 26_000);
-            engine.OnApplicationTick(0.015f);
+            // The lock checks the engine's assemblies again once the campaign has loaded; this run
+            // is behind that check too.
+            new Harmony("App.Tests").Patch(AccessTools.Method("App.ModuleVerifier:VerifyLoaded"), new HarmonyMethod(typeof(Child), nameof(BehindTheLock)));
+            // A start that cannot go on ends the process; a loading one that takes too long too.
+            while (!((GameManagerBase.Current as MBGameManager)?.IsLoaded ?? false))
+            {
+                engine.OnApplicationTick(0.015f);
+                // The new world's one village, which the test's naval map drops off at.
+                if (args.Contains("--naval") && Settlement.All?.Count == 0)
+                    new Settlement("village_a") { Village = new Village() };
+            }
         }
-        if (args.Contains("--running"))
-            Field("phase").SetValue(null, Enum.Parse(Field("phase").FieldType, "CampaignRunning"));
+        if (args.Contains("--naval"))
+            CheckNavalMap();
         var peers = args.Contains("--players") ? ConnectPlayers() : new List<NetPeer>();
         if (args.Contains("--patches"))
             Patches.Check();
@@ -81,6 +96,20 @@ public static class Child
         while (((bool)Field("saveInFlight").GetValue(null) || (bool)Field("shutdownRequested").GetValue(null)) && clock.Elapsed < TimeSpan.FromSeconds(40))
             Thread.Sleep(10);
         return Finished;
+    }
+
+    private static bool BehindTheLock() => false;
+
+    /// <summary>The drop-off and pirate spawns of the test's naval map, and its nearest face.</summary>
+    private static void CheckNavalMap()
+    {
+        var port = Settlement.All.Single().PortPosition.Value;
+        Assert.Equal((300f, 400f), (port.X, port.Y));
+        var scene = NavalDLCManager.Instance.MapSceneWrapper;
+        Assert.Equal([(100f, 200f, 3f), (110f, 210.5f, 4f)], scene.AddScaleTransformation("east").Select(p => (p.Position.X, p.Position.Y, p.Z)));
+        Assert.Empty(scene.AddScaleTransformation("west"));
+        var projected = scene.ResetScale(new Vec2(480, 470));
+        Assert.Equal((501f, 502f), (projected.x, projected.y));
     }
 
     private static FieldInfo Field(string name) =>
@@ -137,6 +166,9 @@ internal sealed class HostRun : IDisposable
     public int Code;
     public string Out = "";
     public string Err = "";
+    /// <summary>Run once the host is ready, before the lines are typed.</summary>
+    public Action? Ready;
+    private readonly List<string> output = new();
 
     public string GameSaves => Path.Combine(Data, SaveDirectorySetup.GameSavesFolder);
 
@@ -173,7 +205,7 @@ internal sealed class HostRun : IDisposable
         psi.Environment[DsConfig.UserDirVariable] = Data;
         psi.Environment["COOP_CONFIG_DIR"] = Data;
         using var process = Process.Start(psi)!;
-        var output = new List<string>();
+        output.Clear();
         var ready = new ManualResetEventSlim();
         process.OutputDataReceived += (_, e) =>
         {
@@ -188,6 +220,7 @@ internal sealed class HostRun : IDisposable
         {
             if (args[0] == "host" && ready.Wait(60_000))
             {
+                Ready?.Invoke();
                 foreach (var line in lines)
                     process.StandardInput.WriteLine(line);
                 process.StandardInput.WriteLine("test.done");
@@ -205,6 +238,13 @@ internal sealed class HostRun : IDisposable
             Out = string.Join("\n", output);
         Err = error.Result;
         return this;
+    }
+
+    /// <summary>Whether the host has printed the line yet.</summary>
+    public bool Printed(string line)
+    {
+        lock (output)
+            return output.Contains(line);
     }
 
     public void Dispose()

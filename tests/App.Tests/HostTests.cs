@@ -1,8 +1,10 @@
 using System.Diagnostics;
+using System.IO.Pipes;
 using System.Reflection;
 using App.Checks;
 using App.Localization;
 using DedicatedServer;
+using TaleWorlds.ModuleManager;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -124,7 +126,7 @@ public class HostTests
         var known = StringTable.CachedString551();
         var unknown = StringTable.CachedString552();
 
-        host.Run(["host", "--running", "--players", "/coopsave", "w1", "/cooppassword", "pw"],
+        host.Run(["host", "--players", "/coopsave", "w1", "/cooppassword", "pw"],
             StringTable.CachedString664(),
             StringTable.CachedString669(),
             StringTable.CachedString483(),
@@ -179,7 +181,7 @@ public class HostTests
         host.Write(BannerlordUserData.ConfigFileName, "{\"saveName\":\"w1\"}");
         host.Save("w1", "Native;SandBox");
 
-        host.Run(["host", running ? "--running" : "--booting"], Text(alias));
+        host.Run(running ? ["host"] : ["host", "--booting"], Text(alias));
 
         Assert.Equal(0, host.Code);
         var lines = Lines(host);
@@ -196,8 +198,79 @@ public class HostTests
         host.Write(BannerlordUserData.ConfigFileName, "{\"saveName\":\"w1\"}");
         host.Save("w1", "Native;SandBox");
 
-        host.Run(["host", "--running", "--patches"]);
+        host.Run(["host", "--patches"]);
 
         Assert.True(host.Code == Child.Finished, host.Err);
+    }
+
+    [Fact]
+    public void AWarSailsNewWorldLoadsOverTheTicksWithTheNavalMapAndServes()
+    {
+        using var host = new HostRun();
+        var naval = StringTable.Text154();
+        host.Write(StringTable.Text293(), "{\"" + StringTable.GetString805() + "\":{\"" + StringTable.GetString806() + "\":true}}");
+        host.Write(BannerlordUserData.ConfigFileName, "{\"saveName\":\"w1\"}");
+        host.Save("w1", "Native;SandBox;" + naval);
+        // The DLC's map, where the host looks for it beside the modules' bins and where the
+        // campaign installs it from.
+        var checkedAt = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", naval));
+        var installedFrom = ModuleHelper.GetModuleFullPath(naval);
+        foreach (var map in new[] { Path.Combine(checkedAt, "SceneObj", "Main_map"), Path.Combine(installedFrom, StringTable.Text191(), StringTable.Text106()) })
+        {
+            Directory.CreateDirectory(map);
+            File.WriteAllText(Path.Combine(map, "naval_map_points.txt"),
+                $"# spawns\n{StringTable.Text184()} east 100 200 3\n{StringTable.Text184()}  east 110 210.5 4\n\n"
+                + $"{StringTable.Text185()} village_a 300 400\n{StringTable.Text185()} nowhere 1 1\n");
+            File.WriteAllText(Path.Combine(map, "naval_map_nearest_face.txt"), "100 100 101 102\n500 500 501 502\n");
+        }
+        try
+        {
+            host.Run(["host", "_MODULES_*Native*" + naval + "*Coop*_MODULES_", "--naval"]);
+        }
+        finally
+        {
+            Directory.Delete(checkedAt, true);
+            Directory.Delete(installedFrom, true);
+        }
+
+        Assert.True(host.Code == Child.Finished, host.Err);
+        var lines = Lines(host);
+        // The campaign was set up at its last loading state, before it was set running.
+        Assert.InRange(Array.IndexOf(lines, StringTable.Text084()), 0, Array.IndexOf(lines, Text(417)));
+        Assert.Contains(State(StringTable.CachedString418(), "w1", false), lines);
+    }
+
+    [Fact]
+    public void TheLiveTestPipeTakesAnotherDriverOnceOneHasLeft()
+    {
+        using var host = new HostRun();
+        host.Write(BannerlordUserData.ConfigFileName, "{\"saveName\":\"w1\"}");
+        host.Save("w1", "Native;SandBox");
+        host.Ready = () =>
+        {
+            foreach (var word in new[] { "first", "second" })
+            {
+                // A driver that comes while the pipe is still closing for the one before is turned
+                // away, and comes again.
+                string? logPath = null;
+                while (logPath == null)
+                {
+                    using var pipe = new NamedPipeClientStream(".", "BannerlordCoop.LiveTest.t1", PipeDirection.InOut);
+                    pipe.Connect(10_000);
+                    try { logPath = new StreamReader(pipe, leaveOpen: true).ReadLine(); }
+                    catch (IOException) { }
+                    if (logPath != null)
+                        new StreamWriter(pipe, leaveOpen: true) { AutoFlush = true }.WriteLine("test.echo " + word);
+                }
+                Assert.Equal("run.log", logPath);
+            }
+            SpinWait.SpinUntil(() => host.Printed("second"), 10_000);
+        };
+
+        host.Run(["host", "/cooptestrun", "t1", "/cooptestlog", "run.log"]);
+
+        Assert.Equal(Child.Finished, host.Code);
+        Assert.Contains("first", Lines(host));
+        Assert.Contains("second", Lines(host));
     }
 }

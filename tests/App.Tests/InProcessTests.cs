@@ -1,15 +1,5 @@
 using App.Checks;
-using App.Localization;
 using DedicatedServer;
-using DedicatedServer.Windows;
-using NavalDLC;
-using SandBox;
-using TaleWorlds.CampaignSystem;
-using TaleWorlds.CampaignSystem.Settlements;
-using TaleWorlds.Core;
-using TaleWorlds.Library;
-using TaleWorlds.ModuleManager;
-using TaleWorlds.MountAndBlade;
 using Xunit;
 
 namespace App.Tests;
@@ -63,41 +53,6 @@ public class InProcessTests
         {
             Console.SetOut(console);
             Directory.Delete(dir, true);
-        }
-    }
-
-    [Fact]
-    public void TheNavalMapIsInstalledIntoALoadedCampaign()
-    {
-        var module = ModuleHelper.GetModuleFullPath(StringTable.Text154());
-        var map = Path.Combine(module, StringTable.Text191(), StringTable.Text106());
-        Directory.CreateDirectory(map);
-        File.WriteAllText(Path.Combine(map, "naval_map_points.txt"),
-            $"# spawns\n{StringTable.Text184()} east 100 200 3\n{StringTable.Text184()}  east 110 210.5 4\n\n"
-            + $"{StringTable.Text185()} village_a 300 400\n{StringTable.Text185()} nowhere 1 1\n");
-        File.WriteAllText(Path.Combine(map, "naval_map_nearest_face.txt"), "100 100 101 102\n500 500 501 502\n");
-        try
-        {
-            MBGameManager.StartNewGame(new SandBoxGameManager(() => new Campaign(CampaignGameMode.Campaign, null)));
-            var campaign = Campaign.Current;
-            campaign.MapSceneCreator = new App.ConsoleMapSceneCreator();
-            campaign.MapSceneWrapper = campaign.MapSceneCreator.CreateMapScene();
-            var village = new Settlement("village_a") { Village = new Village() };
-            ResolverState.SetWarSailsOn(true);
-
-            new DedicatedServerSubModule().OnAfterGameLoaded(Game.Current);
-
-            Assert.Equal((300f, 400f), (village.PortPosition.Value.X, village.PortPosition.Value.Y));
-            var scene = NavalDLCManager.Instance.MapSceneWrapper;
-            Assert.Equal([(100f, 200f, 3f), (110f, 210.5f, 4f)], scene.AddScaleTransformation("east").Select(p => (p.Position.X, p.Position.Y, p.Z)));
-            Assert.Empty(scene.AddScaleTransformation("west"));
-            var projected = scene.ResetScale(new Vec2(480, 470));
-            Assert.Equal((501f, 502f), (projected.x, projected.y));
-        }
-        finally
-        {
-            ResolverState.SetWarSailsOn(false);
-            Directory.Delete(module, true);
         }
     }
 }

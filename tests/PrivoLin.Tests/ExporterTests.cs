@@ -51,8 +51,12 @@ public sealed class ExporterTests : IDisposable
         objects.RegisterObject(new Hero("rover", rover));
         Directory.CreateDirectory(Path.Combine(_root, "item"));
         File.WriteAllText(Path.Combine(_root, "item", "old.png"), "kept");
+        // Each frame the engine ticks the modules, then the game, which loads over these frames.
         for (var i = 0; i < 60 && !File.Exists(Path.Combine(_root, "export-done.txt")); i++)
+        {
             exporter.OnApplicationTick(1);
+            GameManagerBase.Current?.OnTick(1);
+        }
 
         foreach (var picture in new[] { "item/sword.png", "troop/looter.png", "lord/rover.png" })
             Assert.Equal(ThumbnailCacheManager.Picture, PngTests.Pixels(Path.Combine(_root, picture)));

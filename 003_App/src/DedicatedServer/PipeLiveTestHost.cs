@@ -52,7 +52,7 @@ namespace DedicatedServer
                     pipe.WaitForConnectionAsync(stopping.Token).GetAwaiter().GetResult();
                     using StreamWriter writer = new(pipe, new UTF8Encoding(false), 1024, true) { AutoFlush = true };
                     writer.WriteLine(logPath ?? string.Empty);
-                    using StreamReader reader = new(pipe, new UTF8Encoding(false));
+                    using StreamReader reader = new(pipe, new UTF8Encoding(false), false, 1024, true);
                     while (reader.ReadLine() is { } line)
                     {
                         ServerConsole.Enqueue(line);

@@ -1,7 +1,7 @@
 // Stand-in for the coop framework's server: made, it marks this process as the server and registers
 // the server's services; it listens on the join port and has the engine load the hosted save from
-// its "Game Saves" folder, whose heroes, clans, kingdoms, parties and settlements its object manager
-// then knows by their ids.
+// its "Game Saves" folder; once the campaign is ready, its object manager knows the campaign's
+// heroes, clans, kingdoms, parties and settlements by their ids.
 using Common;
 using Common.Commands;
 using Common.Messaging;
@@ -60,12 +60,16 @@ namespace Coop.Core.Server
             if (!File.Exists(save))
                 return;
             MBGameManager.StartNewGame(new SandBoxGameManager(() => new Campaign(CampaignGameMode.Campaign, null)));
+        }
+
+        // Once the campaign has loaded, its objects are known by their ids.
+        public void SignalCampaignReady()
+        {
+            IsCampaignReady = true;
             var objects = MBObjectManager.Instance;
             foreach (var obj in objects.GetObjectTypeList<Hero>().Concat<MBObjectBase>(objects.GetObjectTypeList<Clan>())
                 .Concat(objects.GetObjectTypeList<Kingdom>()).Concat(MobileParty.All).Concat(Settlement.All))
                 Objects.AddExisting(obj.StringId, obj);
         }
-
-        public void SignalCampaignReady() => IsCampaignReady = true;
     }
 }

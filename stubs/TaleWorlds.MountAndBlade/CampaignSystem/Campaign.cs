@@ -69,6 +69,13 @@ namespace TaleWorlds.CampaignSystem
 
         internal HashSet<(IFaction, IFaction)> Wars { get; } = new HashSet<(IFaction, IFaction)>();
 
+        // The map scene is made by the campaign's scene creator; without one, as in a game with no
+        // renderer, the campaign has none.
+        protected internal override void LoadVisuals()
+        {
+            MapSceneWrapper = MapSceneCreator?.CreateMapScene();
+        }
+
         protected internal override void OnNewGameCreated(Game game)
         {
             var objects = MBObjectManager.Instance;

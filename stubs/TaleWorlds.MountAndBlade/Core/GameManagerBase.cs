@@ -8,10 +8,10 @@ namespace TaleWorlds.Core
 
         public bool IsLoaded { get; internal set; }
 
-        // The loading step: 0 while loading, 1 once loaded.
-        internal int CurrentStep => IsLoaded ? 1 : 0;
+        // The loading step that the manager is at.
+        internal int CurrentStep { get; set; }
 
-        // The stand-in game has nothing to advance between frames.
+        // A manager with no game to load has nothing to advance between frames.
         public virtual void OnTick(float dt)
         {
         }
