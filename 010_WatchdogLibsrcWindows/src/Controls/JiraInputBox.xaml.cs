@@ -287,9 +287,10 @@ namespace WatchdogLib.src.Windows.Controls
             m_editor.VerticalAlignment = EditorVerticalAlignment;
             m_editor.AcceptsReturn = EditorAcceptsReturn;
             // NaN minus any width stays NaN, so the default EditorWidth leaves the editor
-            // auto-sized; with EditorWidth 300 and a 20-wide expander the editor gets 280.
+            // auto-sized, with no bound on its width (MaxWidth takes no NaN); with EditorWidth 300
+            // and a 20-wide expander the editor gets 280.
             m_editor.Width = EditorWidth - m_expander.ActualWidth;
-            m_editor.MaxWidth = EditorWidth;
+            m_editor.MaxWidth = double.IsNaN(EditorWidth) ? double.PositiveInfinity : EditorWidth;
             m_editor.IsReadOnly = ReadOnly;
 
             this.MouseDown += JiraInputBox_MouseDown;

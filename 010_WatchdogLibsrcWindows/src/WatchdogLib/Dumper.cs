@@ -11,13 +11,13 @@ namespace WatchdogLib
     /// <summary>
     /// Writes &lt;dump_dir&gt;/dump.dmp of the debuggee through dbghelp's MiniDumpWriteDump. A stack-only
     /// dump holds the threads and the memory they point at; otherwise the dump holds the private
-    /// memory, or all of it when full.
+    /// memory, or all of it when full. No dump holds handle data, which needs a process handle with
+    /// PROCESS_DUP_HANDLE; the crash dumper's has only VM read and query rights.
     /// </summary>
     public class Dumper
     {
         private const uint MiniDumpWithDataSegs = 0x1;
         private const uint MiniDumpWithFullMemory = 0x2;
-        private const uint MiniDumpWithHandleData = 0x4;
         private const uint MiniDumpWithUnloadedModules = 0x20;
         private const uint MiniDumpWithIndirectlyReferencedMemory = 0x40;
         private const uint MiniDumpWithPrivateReadWriteMemory = 0x200;
@@ -127,9 +127,9 @@ namespace WatchdogLib
             if (stack_only)
                 return MiniDumpWithThreadInfo | MiniDumpWithIndirectlyReferencedMemory | MiniDumpWithUnloadedModules;
             if (full_dump || force_full_memory)
-                return MiniDumpWithFullMemory | MiniDumpWithFullMemoryInfo | MiniDumpWithHandleData | MiniDumpWithThreadInfo | MiniDumpWithUnloadedModules;
-            return MiniDumpWithPrivateReadWriteMemory | MiniDumpWithDataSegs | MiniDumpWithFullMemoryInfo | MiniDumpWithHandleData
-                | MiniDumpWithThreadInfo | MiniDumpWithUnloadedModules;
+                return MiniDumpWithFullMemory | MiniDumpWithFullMemoryInfo | MiniDumpWithThreadInfo | MiniDumpWithUnloadedModules;
+            return MiniDumpWithPrivateReadWriteMemory | MiniDumpWithDataSegs | MiniDumpWithFullMemoryInfo | MiniDumpWithThreadInfo
+                | MiniDumpWithUnloadedModules;
         }
 
         /// <summary>
