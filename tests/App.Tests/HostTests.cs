@@ -32,6 +32,9 @@ public class HostTests
 
     private static string[] Lines(HostRun run) => run.Out.Split('\n');
 
+    /// <summary>The mod config that turns War Sails on.</summary>
+    private static string WarSailsOn => "{\"" + StringTable.GetString805() + "\":{\"" + StringTable.GetString806() + "\":true}}";
+
     [Fact]
     public void TheStagedStartLoadsTheModuleAndStopsAtTheHiddenStringTable()
     {
@@ -80,7 +83,6 @@ public class HostTests
         using var host = new HostRun();
         var modules = "_MODULES_*Native*Coop*DedicatedServer.Windows*_MODULES_";
         var naval = StringTable.Text154();
-        var warSailsOn = "{\"" + StringTable.GetString805() + "\":{\"" + StringTable.GetString806() + "\":true}}";
         string expected;
         switch (setup)
         {
@@ -93,7 +95,7 @@ public class HostTests
                 expected = StringTable.GetString787();
                 break;
             case "War Sails on, module off":
-                host.Write(StringTable.Text293(), warSailsOn);
+                host.Write(StringTable.Text293(), WarSailsOn);
                 expected = StringTable.GetString794();
                 break;
             case "War Sails off, module on":
@@ -101,7 +103,7 @@ public class HostTests
                 expected = StringTable.GetString790();
                 break;
             case "War Sails on, map points missing":
-                host.Write(StringTable.Text293(), warSailsOn);
+                host.Write(StringTable.Text293(), WarSailsOn);
                 modules = "_MODULES_*Native*" + naval + "*Coop*_MODULES_";
                 expected = StringTable.GetString795();
                 break;
@@ -208,7 +210,7 @@ public class HostTests
     {
         using var host = new HostRun();
         var naval = StringTable.Text154();
-        host.Write(StringTable.Text293(), "{\"" + StringTable.GetString805() + "\":{\"" + StringTable.GetString806() + "\":true}}");
+        host.Write(StringTable.Text293(), WarSailsOn);
         host.Write(BannerlordUserData.ConfigFileName, "{\"saveName\":\"w1\"}");
         host.Save("w1", "Native;SandBox;" + naval);
         // The DLC's map, where the host looks for it beside the modules' bins and where the
@@ -236,7 +238,7 @@ public class HostTests
         Assert.True(host.Code == Child.Finished, host.Err);
         var lines = Lines(host);
         // The campaign was set up at its last loading state, before it was set running.
-        Assert.InRange(Array.IndexOf(lines, StringTable.Text084()), 0, Array.IndexOf(lines, Text(417)));
+        Assert.InRange(Array.IndexOf(lines, StringTable.Text084()), 0, Array.IndexOf(lines, StringTable.CachedString417()));
         Assert.Contains(State(StringTable.CachedString418(), "w1", false), lines);
     }
 
