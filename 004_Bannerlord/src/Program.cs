@@ -135,7 +135,7 @@ namespace Bannerlord
 			{
 				CrashDumper.logger.write_line("Starting Crash Uploader");
 
-				Process p = new Process();
+				using Process p = new Process();
 				List<string> arguments = new List<string>();
 				if (CrashDumper.Config.server_build)
 				{
@@ -147,9 +147,9 @@ namespace Bannerlord
 					{
 						p.StartInfo.FileName = "dotnet.exe";
 					}
-					arguments.Add(@"..\CrashUploader.Server\CrashUploader.Server.dll");
+					arguments.Add(Path.Combine("..", "CrashUploader.Server", "CrashUploader.Server.dll"));
 				}
-				else if (CrashDumper.Config.published_build && !no_confirm) p.StartInfo.FileName = @"..\CrashUploader.Publish\CrashUploader.Publish.exe";
+				else if (CrashDumper.Config.published_build) p.StartInfo.FileName = @"..\CrashUploader.Publish\CrashUploader.Publish.exe";
 				else p.StartInfo.FileName = @"..\..\Modules\Test\CrashUploader.Local\CrashUploader.Local.exe";
 
 				arguments.Add("--reportfolder=" + '"' + upload_directory + '"');

@@ -27,7 +27,7 @@ namespace WatchdogLib.src.Windows
         public Project project;
         public HttpClient jira_client = new HttpClient
         {
-            BaseAddress = new Uri("http://jira.example/rest/api/2/"),
+            BaseAddress = new Uri("https://jira.example/rest/api/2/"),
         };
         public JiraSharedKeys shared_keys = new JiraSharedKeys();
         private Func<Action<string>, string> m_on_create_issue_callback;
@@ -45,7 +45,7 @@ namespace WatchdogLib.src.Windows
 
 
             //-------------Auth----------------
-            jira_client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.Default.GetBytes("<JIRA_USER>:<JIRA_PASSWORD>")));
+            jira_client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.Default.GetBytes(CrashDumper.Config.jira_credentials)));
             foreach (var input in InputFieldPanel.Children.OfType<JiraInputBox>())
             {
                 input.jira_client = this.jira_client;
@@ -60,7 +60,7 @@ namespace WatchdogLib.src.Windows
                 project = JsonConvert.DeserializeObject<Project>(content);
             }).Wait();
 
-            ProjectNameBlock.Text = project.name;
+            ProjectNameBlock.Text = project?.name;
 
             this.PlasticWorkspaceInput.m_ready_callback = handle_plastic_workspace_input;
             IssueTypeInput.act.PreSelectionAdapterFinish += (o, args) =>
@@ -152,6 +152,8 @@ namespace WatchdogLib.src.Windows
                 show_notice($"Issue is being prepared.{progress_msg}");
                 await Task.Delay(500);
             }
+            if (upload_full_dump_task.IsFaulted)
+                failiuremsg = "Issue could not be created due to full dump failure by: " + upload_full_dump_task.Exception.InnerException.Message + ".";
 
             if (failiuremsg != null)
             {
@@ -160,6 +162,10 @@ namespace WatchdogLib.src.Windows
                 ProgressIndicator.Visibility = Visibility.Collapsed;
                 SubmitButton.IsEnabled = true;
                 SubmitButton.Background = oldbg;
+                foreach (var input in InputFieldPanel.Children.OfType<JiraInputBox>())
+                {
+                    input.IsEnabled = true;
+                }
                 show_submit_error(failiuremsg);
                 return;
             }
@@ -171,7 +177,7 @@ namespace WatchdogLib.src.Windows
                 {
                     project = new Id
                     {
-                        id = this.project.id?.Trim(),
+                        id = this.project?.id?.Trim(),
                     },
                     summary = this.SummaryInput.Value().TextValue?.Trim(),
                     issuetype = new Id
@@ -209,16 +215,30 @@ namespace WatchdogLib.src.Windows
             
             var response_task = Task.Run(async () =>
             {
-                using var body = new StringContent(request_body, Encoding.UTF8, "application/json");
-                using var response = await jira_client.PostAsync("issue", body);
-                content = await response.Content.ReadAsStringAsync();
-                succeed = response.IsSuccessStatusCode;
+                try
+                {
+                    using var body = new StringContent(request_body, Encoding.UTF8, "application/json");
+                    using var response = await jira_client.PostAsync("issue", body);
+                    content = await response.Content.ReadAsStringAsync();
+                    succeed = response.IsSuccessStatusCode;
+                }
+                catch (Exception ex)
+                {
+                    failiuremsg = "Issue could not be created due to request failure by: " + ex.Message + ".";
+                }
             });
             await response_task;
-            if (!succeed)
+            if (!succeed && failiuremsg == null)
             {
-                var failure_obj = JsonConvert.DeserializeObject<FailureCreateIssue>(content);
-                failiuremsg = failure_obj.errorMessages.Count > 0 ? failure_obj.errorMessages[0] : "Issue could not be created due to unknown reasons.";
+                FailureCreateIssue failure_obj = null;
+                try
+                {
+                    failure_obj = JsonConvert.DeserializeObject<FailureCreateIssue>(content);
+                }
+                catch (JsonException)
+                {
+                }
+                failiuremsg = failure_obj?.errorMessages?.Count > 0 ? failure_obj.errorMessages[0] : "Issue could not be created due to unknown reasons.";
             }
             GoBackButton.IsEnabled = true;
             GoBackButton.Background = goback_oldbg;
@@ -228,6 +248,10 @@ namespace WatchdogLib.src.Windows
             {
                 SubmitButton.IsEnabled = true;
                 SubmitButton.Background = oldbg;
+                foreach (var input in InputFieldPanel.Children.OfType<JiraInputBox>())
+                {
+                    input.IsEnabled = true;
+                }
                 show_submit_error(failiuremsg);
                 return;
             }
@@ -238,7 +262,7 @@ namespace WatchdogLib.src.Windows
             SuccessCreateIssue success_obj = JsonConvert.DeserializeObject<SuccessCreateIssue>(content);
             //success
             FormPanel.Visibility = Visibility.Collapsed;
-            string url = "http://jira.example/browse/" + success_obj.key;
+            string url = "https://jira.example/browse/" + success_obj.key;
             IssueLink.NavigateUri = new Uri(url);
             CreationTitle.Text = "Issue " + success_obj.key + " is successfully created";
 

@@ -22,6 +22,7 @@ namespace WatchdogLib.src.Windows
             this.m_progress_update_timer.Tick += this.UpdateProgress;
             this.m_progress_update_timer.Interval = new TimeSpan(0, 0, 3);
             this.m_progress_update_timer.Start();
+            this.Closed += (sender, e) => this.m_progress_update_timer.Stop();
             this.ProgressInfoTextBlock.Visibility = Visibility.Collapsed;
             this.Activate();
         }

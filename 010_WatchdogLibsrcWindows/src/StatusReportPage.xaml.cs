@@ -147,7 +147,7 @@ namespace WatchdogLib.src.Windows
             if (this.m_on_wait_remote_debugger != null)
                 this.m_on_wait_remote_debugger();
             // Auto-reset event, set by the selection page once a user is picked.
-            var user_selected_event = new EventWaitHandle(false, EventResetMode.AutoReset);
+            using var user_selected_event = new EventWaitHandle(false, EventResetMode.AutoReset);
             NavigationService.Navigate(new SelectUserPage((user_id) =>
             {
                 this.m_remote_debugger_user_callback(user_id);
@@ -322,7 +322,16 @@ namespace WatchdogLib.src.Windows
                             Directory.Delete(extract_dir, true);
                         }
                         Directory.CreateDirectory(extract_dir);
-                        System.IO.Compression.ZipFile.ExtractToDirectory(zip_file_path, extract_dir);
+                        try
+                        {
+                            System.IO.Compression.ZipFile.ExtractToDirectory(zip_file_path, extract_dir);
+                        }
+                        catch (Exception)
+                        {
+                            // A corrupt or unreadable archive leaves dump_file missing, so the
+                            // click ends below without opening anything.
+                            return;
+                        }
                         // The extracted path is cached so later clicks skip extraction. The await
                         // returns to the UI thread before the code below reads dump_file.
                         this.full_dump_unzipped_path_in_tmp = Path.Combine(extract_dir, "dump.dmp");

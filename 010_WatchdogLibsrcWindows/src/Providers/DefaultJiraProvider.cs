@@ -28,7 +28,7 @@ public static class JiraProviderUtils
         for(int i = 0; i < input.Length; i++)
         {
             sb.Append(".*");
-            sb.Append(input[i]);
+            sb.Append(Regex.Escape(input[i].ToString()));
             sb.Append(".*");
         }
 

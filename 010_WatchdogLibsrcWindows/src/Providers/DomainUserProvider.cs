@@ -26,11 +26,11 @@ public class DomainUserProvider : DefaultJiraProvider
             filter = "\"\"";
         }
 
-        PrincipalSearcher searcher = new(new UserPrincipal(
-            new PrincipalContext(ContextType.Domain)));
+        using PrincipalContext context = new(ContextType.Domain);
+        using PrincipalSearcher searcher = new(new UserPrincipal(context));
 
         // Lists the whole domain with an empty template principal.
-        PrincipalSearchResult<Principal> users = searcher.FindAll();
+        using PrincipalSearchResult<Principal> users = searcher.FindAll();
 
         foreach (var user_principal in users)
         {

@@ -33,7 +33,7 @@ public class PersonProvider : DefaultJiraProvider
 
         Task.Run(async () =>
         {
-            using HttpResponseMessage response = await jira_client.GetAsync("user/search?username=" + filter + "&maxResults=10");
+            using HttpResponseMessage response = await jira_client.GetAsync("user/search?username=" + Uri.EscapeDataString(filter) + "&maxResults=10");
             if (!response.IsSuccessStatusCode)
                 return;
 

@@ -58,7 +58,7 @@ public class PlasticWorkspaceProvider : DefaultJiraProvider
     {
 
         // Check if opened project belongs to project key
-        Process workspace_process = new();
+        using Process workspace_process = new();
         workspace_process.StartInfo.FileName = "cm";
         workspace_process.StartInfo.Arguments = "status --nochanges --machinereadable";
         workspace_process.StartInfo.UseShellExecute = false;
@@ -86,7 +86,7 @@ public class PlasticWorkspaceProvider : DefaultJiraProvider
         if (current_workspace_result is not null)
             return current_workspace_result;
 
-        Process process = new();
+        using Process process = new();
         process.StartInfo.FileName = "cm";
         process.StartInfo.Arguments = "workspace list --format=\"{path}\"";
         process.StartInfo.UseShellExecute = false;
@@ -102,7 +102,7 @@ public class PlasticWorkspaceProvider : DefaultJiraProvider
         List<JiraIconModel> project_models = new();
         foreach (var wk in workspaces)
         {
-            Process status_process = new();
+            using Process status_process = new();
             status_process.StartInfo.FileName = "cm";
             // ArgumentList passes each workspace path as a single argument, even when it contains
             // spaces.

@@ -36,6 +36,11 @@ namespace WatchdogLib
             public static string build_folder = null;
             public static string symbol_server_path = null;
             public static string tools_dir = null;
+            /// <summary>
+            /// "user:password" for the issue tracker's basic auth, given as jira-credentials in
+            /// config.json so it is never part of the build.
+            /// </summary>
+            public static string jira_credentials = "";
             public static bool integration = false; // This flag forces the program to dump. It's useful for integration testing
             
             public string dump_dir = "crashdumper-dump";
@@ -47,7 +52,8 @@ namespace WatchdogLib
             public int remaining_dump_count = int.MaxValue;
 
             /// <summary>
-            /// Returns false when arg cannot be converted; flag parsers ignore arg.
+            /// Returns false when arg cannot be converted; flag parsers get null from the command
+            /// line and "true" or "false" from config.json.
             /// </summary>
             protected delegate bool Parser(string arg, Config config);
 
@@ -78,6 +84,7 @@ namespace WatchdogLib
                 ( new List<string>{"-sp", "--symbol-server-path"}, parse_symbol_server_path, false, false, null, null),
                 ( new List<string>{"-to", "--tools-dir" }, parse_tools_dir, false, false, null, null),
                 ( new List<string>{"-ci", "--integration"}, parse_test_integration, false, true, null, null),
+                ( new List<string>{"-jc", "--jira-credentials"}, parse_jira_credentials, false, false, null, null),
             };
 
             public bool override_from_json_config_file(string file_path)
@@ -89,7 +96,8 @@ namespace WatchdogLib
                 }
 
                 var json_text = System.IO.File.ReadAllText(file_path);
-                var key_value_json_kvs = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string,string>>(json_text);
+                var key_value_json_kvs = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string,string>>(json_text)
+                    ?? new Dictionary<string,string>();
 
                 // Keys that match no option are ignored. Values are read as strings and applied
                 // after the command line, so a key present in both takes the JSON value.
@@ -107,7 +115,7 @@ namespace WatchdogLib
                             // then returns without attaching.
                             if(!relations[i].Item2(kv.Value, this))
                             {
-                                System.Console.WriteLine(relations[i].Item5, kv.Key, kv.Value);
+                                System.Console.WriteLine(relations[i].Item5, kv.Value, kv.Key);
                                 return false;
                             }
                         }
@@ -201,6 +209,12 @@ namespace WatchdogLib
                 return true;
             }
 
+            public static bool parse_jira_credentials( string arg, Config config )
+            {
+                jira_credentials = arg;
+                return true;
+            }
+
             public static bool parse_tools_dir( string arg, Config config )
             {
                 tools_dir = arg;
@@ -257,63 +271,71 @@ namespace WatchdogLib
 
             public static bool parse_max_dump_count( string arg, Config config ) 
             {
-                // On failure TryParse sets the field to 0.
-                if(!int.TryParse(arg, out config.remaining_dump_count))
+                // On failure the field keeps its value.
+                if(!int.TryParse(arg, out int count))
                 {
                     return false;
                 }
+                config.remaining_dump_count = count;
                 return true;
             }
 
             public static bool parse_pid( string arg, Config config ) 
             {
-                // On failure TryParse sets the field to 0.
-                if(!int.TryParse(arg, out config.pid))
+                // On failure the field keeps its value.
+                if(!int.TryParse(arg, out int pid))
                 {
                     return false;
                 }
+                config.pid = pid;
                 return true;
+            }
+
+            // A flag given on the command line is on; config.json may also turn it off.
+            private static bool flag_value( string c )
+            {
+                return c == null || !bool.TryParse(c, out bool value) || value;
             }
 
             public static bool parse_full_dump( string c, Config config ) 
             {
-                full_dump = true;
+                full_dump = flag_value(c);
                 return true;
             }
 
             public static bool parse_auto_report( string c, Config config )
             {
-                auto_report = true;
+                auto_report = flag_value(c);
                 return true;
             }
 
             public static bool parse_test_integration( string c, Config config )
             {
-                integration = true;
+                integration = flag_value(c);
                 return true;
             }
 
             public static bool parse_net6_plus( string c, Config config )
             {
-                net6_plus_behavior = true;
+                net6_plus_behavior = flag_value(c);
                 return true;
             }            
 
             public static bool parse_dump_on_breakpoint( string c, Config config )
             {
-                dump_on_breakpoint = true;
+                dump_on_breakpoint = flag_value(c);
                 return true;
             }
 
             public static bool parse_new_ui( string c, Config config )
             {
-                new_ui = true;
+                new_ui = flag_value(c);
                 return true;
             }
 
             public static bool parse_publish_mode( string c, Config config )
             {
-                published_build = true;
+                published_build = flag_value(c);
                 return true;
             }
 
@@ -321,13 +343,13 @@ namespace WatchdogLib
 
             public static bool parse_server_mode( string c, Config config )
             {
-                server_build = true;
+                server_build = flag_value(c);
                 return true;
             }
 
             public static bool parse_dev_mode( string c, Config config )
             {
-                dev_mode = true;
+                dev_mode = flag_value(c);
                 return true;
             }
 
@@ -480,6 +502,7 @@ namespace WatchdogLib
                         System.Threading.EventWaitHandle.TryOpenExisting(CrashDumper.Config.sync_event_name, out var out_event))
                     {
                         out_event.Set(); //Ready!
+                        out_event.Dispose();
                     }
 
                     // Each completed wait counts one dump against the budget. The loop ends when

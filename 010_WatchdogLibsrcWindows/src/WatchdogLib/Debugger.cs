@@ -123,6 +123,9 @@ namespace WatchdogLib
             if (!CrashDumper.Config.new_ui)
                 return;
 
+            if (report_in_progress_thread != null)
+                return;
+
             report_in_progress_thread = new Thread(() =>
             {
                 var win = new ReportInProgress(() => m_report_progress_info);
@@ -278,8 +281,8 @@ namespace WatchdogLib
             processStartTime = DateTime.Now;
             update_crash_tag("crash_tags.txt", "Runtime", "Crash Report Version", m_crash_report_version.ToString());
             m_jira_client = new HttpClient();
-            m_jira_client.BaseAddress = new Uri("http://jira.example/rest/api/2/");
-            m_jira_client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", "<jira-basic-credentials>");
+            m_jira_client.BaseAddress = new Uri("https://jira.example/rest/api/2/");
+            m_jira_client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.Default.GetBytes(CrashDumper.Config.jira_credentials)));
         }
 
         public bool attach()
@@ -408,7 +411,9 @@ namespace WatchdogLib
 
                 if (last_debug_event.dwDebugEventCode == DEBUG_EVENT_CODE.OUTPUT_DEBUG_STRING_EVENT)
                 {
-                    process_debuggee_message(read_debuggee_message(last_debug_event.DebugString), last_debug_event);
+                    string debuggee_message = read_debuggee_message(last_debug_event.DebugString);
+                    if (debuggee_message != null)
+                        process_debuggee_message(debuggee_message, last_debug_event);
                     if (!m_connected)
                         return;
                 }
@@ -799,7 +804,7 @@ namespace WatchdogLib
             visual_studio_locator.StartInfo.CreateNoWindow = true;
             visual_studio_locator.StartInfo.RedirectStandardOutput = true;
             visual_studio_locator.Start();
-            string visual_studio_installation_location = visual_studio_locator.StandardOutput.ReadLine().Trim();
+            string visual_studio_installation_location = visual_studio_locator.StandardOutput.ReadLine()?.Trim() ?? "";
 
             string remote_debugger_executable = Path.Combine(visual_studio_installation_location, @"Common7\IDE\Remote Debugger\x64\msvsmon.exe");
             if (!File.Exists(remote_debugger_executable))
@@ -1004,6 +1009,7 @@ namespace WatchdogLib
                     }
 
                     finalize_status_report(end_dump_directory, "", debug_event_tmp);
+                    hide_progress_indicator();
                     m_custom_stack_msg = null;
                     break;
                 case "dd":
@@ -1137,7 +1143,7 @@ namespace WatchdogLib
                 return false;
             }
 
-            Process cdb_process = new Process();
+            using Process cdb_process = new Process();
             cdb_process.StartInfo.FileName = cdb_executable;
             cdb_process.StartInfo.Arguments = $@"-z ""{dump_path}"" -lines -c "".load {sos_path};";
 
@@ -1286,7 +1292,7 @@ namespace WatchdogLib
 
         private void write_stack_file(string dump_directory, ref Stack stack, string custom_msg, bool assert)
         {
-            if (stack == null || stack.special_formatted_stack.Trim().Length == 0)
+            if (stack == null || string.IsNullOrWhiteSpace(stack.special_formatted_stack))
             {
                 m_logger.write_line("empty stack file nothing to write.");
                 return;
