@@ -424,6 +424,7 @@ namespace DedicatedServer
                 Console.WriteLine($"{StringTable.CachedString387()}{saveName}{StringTable.CachedString388()}{StringTable.CachedString389()}{dir}{StringTable.Text218()}{StringTable.CachedString390()}{BlankSaveFile()}{StringTable.CachedString391()}");
 
                 ExitScheduler.Shutdown(2);
+                return;
             }
 
             var source = ResolveBlankSave(dir);
@@ -470,6 +471,7 @@ namespace DedicatedServer
             {
                 Console.WriteLine($"{StringTable.CachedString398()}{tickCount}{StringTable.CachedString399()}");
                 ExitScheduler.Shutdown(2);
+                return;
             }
             Console.WriteLine($"{StringTable.CachedString400()}{tickCount}{StringTable.CachedString401()}");
             // -1 means the collection was null.
