@@ -84,9 +84,9 @@ internal static class DevModuleSync
         {
             throw new DevModuleSyncException("this deployment has no staged Modules\\Coop bin (" + targetBin + ") — run a full prepare (windows\\run-windows.ps1 -PrepareOnly) once first");
         }
-        // Full paths are compared case-insensitively, so two spellings of the same folder still
-        // match.
-        if (string.Equals(Path.GetFullPath(devClient), Path.GetFullPath(targetBin), StringComparison.OrdinalIgnoreCase))
+        // Full paths of the two bin folders are compared case-insensitively, so two spellings of
+        // the same module folder still match.
+        if (string.Equals(Path.GetFullPath(Path.Combine(devRoot, "bin")), Path.GetFullPath(Path.Combine(targetDir, "bin")), StringComparison.OrdinalIgnoreCase))
         {
             throw new DevModuleSyncException("devModuleRoot points at this deployment's own staged module");
         }

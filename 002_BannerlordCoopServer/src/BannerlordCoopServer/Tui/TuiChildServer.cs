@@ -315,11 +315,11 @@ namespace BannerlordCoopServer.Tui
             RegexOptions.CultureInvariant);
 
         /// <summary>
-        /// A tail of digits and then the closing quote. With zero digits, a line starting with a
-        /// bare quote also matches.
+        /// The rest of the value, escaped pairs included, and then the closing quote. With an empty
+        /// rest, a line starting with a bare quote also matches.
         /// </summary>
         private static readonly Regex RestOfId = new Regex(
-            @"^\d*""",
+            @"^(?:[^""\\\r\n]|\\[^\r\n])*""",
             RegexOptions.CultureInvariant);
 
         private bool _insideId;
@@ -328,7 +328,8 @@ namespace BannerlordCoopServer.Tui
         {
             if (line == null) return null;
 
-            if (_insideId && RestOfId.IsMatch(line))
+            // Only the line right after an open id can hold its rest.
+            if (_insideId)
             {
                 _insideId = false;
                 line = RestOfId.Replace(line, string.Empty, 1);
