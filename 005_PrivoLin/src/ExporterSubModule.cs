@@ -255,6 +255,7 @@ namespace PrivoLin
                     // This marks the job finished, so a late texture or cancel callback returns
                     // early and is not counted twice.
                     job.Finished = true;
+                    try { ThumbnailCacheManager.Current.DestroyTexture(job.Data); } catch (Exception) { }
                     _inFlight.Remove(job);
                 }
             }
@@ -376,8 +377,9 @@ namespace PrivoLin
             {
                 return;
             }
-            // No DestroyTexture call is made on this path.
+            // Its data is released here too, once the job is marked finished.
             job.Finished = true;
+            try { ThumbnailCacheManager.Current.DestroyTexture(job.Data); } catch (Exception) { }
             _failed += 1;
             Log("! cancelled: " + job.Path);
         }

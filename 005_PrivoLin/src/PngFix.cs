@@ -32,9 +32,9 @@ namespace PrivoLin
                 {
                     width = (file[at + 8] << 24) | (file[at + 9] << 16) | (file[at + 10] << 8) | file[at + 11];
                     height = (file[at + 12] << 24) | (file[at + 13] << 16) | (file[at + 14] << 8) | file[at + 15];
-                    // Only 8 bits per channel with RGBA are accepted. Anything else is left
-                    // untouched.
-                    if (file[at + 16] != 8 || file[at + 17] != 6)
+                    // Only 8 bits per channel with RGBA, not interlaced, are accepted. Anything
+                    // else is left untouched.
+                    if (file[at + 16] != 8 || file[at + 17] != 6 || file[at + 20] != 0)
                     {
                         return false;
                     }

@@ -1,3 +1,5 @@
+using System.IO.Compression;
+using System.Text;
 using Hjg.Pngcs;
 using Xunit;
 
@@ -40,6 +42,18 @@ public sealed class PngTests
         File.Delete(path);
     }
 
+    [Fact]
+    public void SwapRedBlueLeavesAnInterlacedPngAlone()
+    {
+        var path = Path.GetTempFileName();
+        var file = Interlaced(Picture);
+        File.WriteAllBytes(path, file);
+        Assert.Equal(Picture, Pixels(path));
+        Assert.False(PngFix.SwapRedBlue(path));
+        Assert.Equal(file, File.ReadAllBytes(path));
+        File.Delete(path);
+    }
+
     private static void Write(string path, byte[] pixels, bool alpha, FilterType filter)
     {
         var info = new ImageInfo(Size, Size, 8, alpha);
@@ -50,6 +64,34 @@ public sealed class PngTests
             writer.WriteRowByte(pixels.Skip(y * info.BytesPerRow).Take(info.BytesPerRow).ToArray(), y);
         writer.End();
     }
+
+    // An 8-bit RGBA PNG saved with Adam7 interlacing: seven passes, each of every dx-th pixel of
+    // every dy-th row from (x0, y0), with unfiltered rows.
+    private static byte[] Interlaced(byte[] pixels)
+    {
+        var rows = new MemoryStream();
+        foreach (var (x0, y0, dx, dy) in new[] { (0, 0, 8, 8), (4, 0, 8, 8), (0, 4, 4, 8), (2, 0, 4, 4), (0, 2, 2, 4), (1, 0, 2, 2), (0, 1, 1, 2) })
+            for (var y = y0; y < Size; y += dy)
+            {
+                rows.WriteByte(0);
+                for (var x = x0; x < Size; x += dx)
+                    rows.Write(pixels, (y * Size + x) * 4, 4);
+            }
+        var data = new MemoryStream();
+        using (var zlib = new ZLibStream(data, CompressionLevel.Optimal, true))
+            rows.WriteTo(zlib);
+        byte[] header = [.. BigEndian(Size), .. BigEndian(Size), 8, 6, 0, 0, 1];
+        return [0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, .. Chunk("IHDR", header), .. Chunk("IDAT", data.ToArray()), .. Chunk("IEND", [])];
+    }
+
+    private static byte[] Chunk(string kind, byte[] data)
+    {
+        byte[] body = [.. Encoding.ASCII.GetBytes(kind), .. data];
+        var crc = ~body.Aggregate(~0u, (c, b) => Enumerable.Range(0, 8).Aggregate(c ^ b, (bits, _) => (bits & 1) != 0 ? 0xEDB88320 ^ (bits >> 1) : bits >> 1));
+        return [.. BigEndian(data.Length), .. body, .. BigEndian((int)crc)];
+    }
+
+    private static byte[] BigEndian(int value) => [(byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value];
 
     internal static byte[] Pixels(string path)
     {
