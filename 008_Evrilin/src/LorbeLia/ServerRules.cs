@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using HarmonyLib;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.CharacterDevelopment;
@@ -382,11 +383,11 @@ namespace LorbeLia
                 }
                 // Gains skipped since the last refresh are reported against the size of the new
                 // list.
-                if (_skippedXp > 0)
+                int skipped = Interlocked.Exchange(ref _skippedXp, 0);
+                if (skipped > 0)
                 {
-                    CoopBridge.Log("Offline XP freeze: skipped " + _skippedXp + " skill XP gain(s) for "
+                    CoopBridge.Log("Offline XP freeze: skipped " + skipped + " skill XP gain(s) for "
                         + next.Count + " offline player(s).");
-                    _skippedXp = 0;
                 }
                 _offline = next;
             }
@@ -433,7 +434,7 @@ namespace LorbeLia
                 if (offline.Count == 0) return true;
                 Hero hero = __instance?.Hero;
                 if (hero == null || !offline.Contains(hero)) return true;
-                _skippedXp++;
+                Interlocked.Increment(ref _skippedXp);
                 return false;
             }
             catch (Exception) { return true; }
