@@ -255,7 +255,13 @@ namespace PrivoLin
                     // This marks the job finished, so a late texture or cancel callback returns
                     // early and is not counted twice.
                     job.Finished = true;
-                    try { ThumbnailCacheManager.Current.DestroyTexture(job.Data); } catch (Exception) { }
+                    try
+                    {
+                        ThumbnailCacheManager.Current.DestroyTexture(job.Data);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     _inFlight.Remove(job);
                 }
             }
@@ -379,7 +385,13 @@ namespace PrivoLin
             }
             // Its data is released here too, once the job is marked finished.
             job.Finished = true;
-            try { ThumbnailCacheManager.Current.DestroyTexture(job.Data); } catch (Exception) { }
+            try
+            {
+                ThumbnailCacheManager.Current.DestroyTexture(job.Data);
+            }
+            catch (Exception)
+            {
+            }
             _failed += 1;
             Log("! cancelled: " + job.Path);
         }
